@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public interface INavigation {
+	void disable(bool b);
+	Camera getCamera();
+	void setData(object[] o);
+	object[] getData();
+	void setCameraFitToPreview(PresenterSymbol par1);
+}

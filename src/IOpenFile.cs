@@ -1,0 +1,7 @@
+using UnityEngine;
+using Utils;
+
+public interface IOpenFile {
+	void openFile(string filename);
+	int getErrorCode();
+}

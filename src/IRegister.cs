@@ -1,0 +1,8 @@
+using System.Collections;
+
+public interface IRegister
+{
+	IEnumerator checkLizense();
+	IEnumerator clearLicense();
+	int getResult();
+}

@@ -1,0 +1,61 @@
+using System;
+using UnityEngine;
+using Utils;
+
+
+
+public class PlayerMenue : MonoBehaviour, IMenue
+{
+  private Ba_Zentrale zentrale;
+  MsgArgs1 args1 = new MsgArgs1();
+  private GUISkin skin;
+
+  private bool invisible = false;
+  private void Awake() { zentrale = Ba_Zentrale.getInstance(); }
+  private event EventHandler<MsgArgs1> ck;
+  public event EventHandler<MsgArgs1> MenueSelectionEvt
+  {
+    add { ck += value; }
+    remove { ck -= value; }
+  }
+  private void HandleFmOK(object sender, MsgArgs1 e) { if (ck != null && e != null) ck(sender, e); }
+
+  /// <summary>
+  /// The skin is set before the visibility check, so it is applied even while the menu is hidden.
+  /// </summary>
+  public void OnGUI()
+  {
+    GUI.skin = skin;
+    if (invisible) return;
+
+    // The result is cleared every GUI pass, so the event fires only in the pass where a button was
+    // clicked.
+    args1.ret = null;
+
+    if (GUI.Button(new Rect(Screen.width - 100, 0, 100, 20), Ba_TextFromCSV.getMsgText("viewpoints")))
+    {
+      // The payload is an id, a command name, an empty string and false; listeners depend on this
+      // order.
+      args1.ret = new System.Object[] { 10, "viewpoints", "", false };
+    }
+
+    if (GUI.Button(new Rect(Screen.width - 205, 0, 100, 20), Ba_TextFromCSV.getMsgText("Night/Day")))
+    {
+      // If both buttons report a click in the same pass, only this later one is sent.
+      args1.ret = new System.Object[] { 12, "night/day", "", false };
+    }
+
+    if (args1.ret != null) HandleFmOK(this, args1);
+
+  }
+
+  public void setInvisible(bool b)
+  {
+    invisible = b;
+  }
+
+  public void setSkin(GUISkin _skin)
+  {
+    this.skin = _skin;
+  }
+}
