@@ -9,7 +9,6 @@ using System.Globalization;
 using Utils;
 using System.Text;
 using System.Text.RegularExpressions;
-using Utils.Geometry;
 
 public class Ba_Open_prs : MonoBehaviour, IOpenFile
 {

@@ -7,7 +7,7 @@ using UnityEngine;
 using Utils;
 
 public class Ba_Register : MonoBehaviour {
-	public enum RegisterResult { PIRATED, PLAYER , WEB, DEMO, EDITOR};
+	public enum RegisterResult { PIRATED, PLAYER , WEB, DEMO, EDITOR, NONE};
 	private static RegisterResult ok = RegisterResult.PIRATED;
 
 	private static FileInfo licFileInfo = new FileInfo(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) +"\\presenter.dat");

@@ -193,9 +193,9 @@ public class Ba_Zentrale : MonoBehaviour
 
 		openFile =  gameObject.GetComponent(typeof(IOpenFile)) as IOpenFile;
 
-		// This relies on the enum order: every value below EDITOR gets the player menu, EDITOR and
+		// This relies on the enum order: every value below DEMO gets the player menu, DEMO and
 		// above get the editor menu.
-		if(registerType < Ba_Register.RegisterResult.EDITOR)
+		if(registerType < Ba_Register.RegisterResult.DEMO)
 		{
 			menueBehaviour = gameObject.AddComponent<PlayerMenue>() ;
 			menueBehaviour.MenueSelectionEvt += 	HandleMenueBehaviourOK;
@@ -486,7 +486,7 @@ public class Ba_Zentrale : MonoBehaviour
 	{
 		// The LOD camera script is on only at level 1. Quality is i+1, so 0 maps to level 1.
 		FPSWalker.mainCam.GetComponent<MB_CAM_LOD_1>().enabled = i == 1;
-		if(i==0) FPSWalker.mainCam.GetComponent<MB_CAM_LOD_1>().setPerformance(i);
+		if(i==1) FPSWalker.mainCam.GetComponent<MB_CAM_LOD_1>().setPerformance(i);
 		QualitySettings.SetQualityLevel(i+1);
 	}
 
@@ -536,7 +536,7 @@ public class Ba_Zentrale : MonoBehaviour
 
 	internal  void pano(string p, bool toggle)
 	{
-		p = Ba_StringUtils.clearString(p);
+		p = Path.Combine(Path.GetDirectoryName(p), Ba_StringUtils.clearString(Path.GetFileName(p)));
 		if(Path.GetExtension(p)!=".png") p+=".png";
 		menueBehaviour.setInvisible(true);
 		StartCoroutine(co_pano(p,toggle));

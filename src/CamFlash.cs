@@ -42,8 +42,8 @@ public class CamFlash : MonoBehaviour
 	public void flash(Color color,float length)
 	{
 		flashColor = color;
-		// The length argument is used as the starting alpha here, and sTime is left unchanged.
-		blend = length;
+		sTime = length;
+		blend = 1;
 	}
 	
 	private IEnumerator doFlash(float startAlpha, float length)

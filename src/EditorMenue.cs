@@ -251,14 +251,14 @@ public class EditorMenue : MonoBehaviour, IMenue {
 
 		GUILayout.BeginHorizontal();
 		if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("file"))) {
-			// Index 0 is the full file menu in edit mode, and 2 is the open-only menu otherwise. A
-			// second click closes either one.
-			if (Textout.currentMode == Textout.Mode.EditMode)
+			// Index 0 is the full file menu once a scene is shown, and 2 is the open-only menu
+			// otherwise. A second click closes either one.
+			if (Textout.currentMode == Textout.Modes.READY)
 				subMenueIndex = subMenueIndex == -1? 0 : -1;
 			else
 				subMenueIndex = subMenueIndex == -1? 2 : -1;
 		}
-		if (Textout.currentMode == Textout.Mode.EditMode) {
+		if (Textout.currentMode == Textout.Modes.READY) {
 
 			/*
 			 * Navi-Menu rechts
@@ -740,8 +740,8 @@ public class EditorMenue : MonoBehaviour, IMenue {
 			xAnimLogo = Mathf.Sqrt (Mathf.Abs (f)) * Mathf.Sign(-f);
 			f = dropMaterial.GetVector("_AnimLogo").y / dropMaterial.GetTextureScale("_LogoTex").y;
 			yAnimLogo = Mathf.Sqrt (Mathf.Abs (f)) * Mathf.Sign(-f);
-			// Any nonzero speed counts as animated. Note that x = 1 and y = -1 sum to 0.
-			animLogo = xAnimLogo + yAnimLogo != 0;
+			// Any nonzero speed counts as animated.
+			animLogo = xAnimLogo != 0 || yAnimLogo != 0;
 			f = dropMaterial.GetVector("_AnimLogo").z;
 			xLogoGap = f * 2;
 			f = dropMaterial.GetVector("_AnimLogo").w;

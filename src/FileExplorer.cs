@@ -36,6 +36,7 @@ public class Ba_Save_scene : MonoBehaviour
             opr.startCheckUpdate(filename);
         }
         writeBin(filename);
+        ApplicationStatus.isSaved = true;
     } 
 
     public static void save()

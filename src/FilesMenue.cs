@@ -319,7 +319,7 @@ public class FilesMenue : MenueWindow_abstract
 	{
 		filebrowser.filePattern = modesTable[mode][3] as string;
 		// Modes below 8 browse files. Mode 8 and above browse folders only.
-		filebrowser.mode = mode < 8? FileSystemBrowser.modes.FILES_AND_DIRS_TOGETHER : FileSystemBrowser.modes.DIRECTORIES_ONLY;
+		filebrowser.mode = mode < 8? FileSystemBrowser.modes.FILES_AND_DIRECTORIES : FileSystemBrowser.modes.DIRECTORIES_ONLY;
 		filebrowser.SelectionChanged += HandleFilebrowserSelectionChanged;
 		filebrowser.setEnv (mode);
 
@@ -429,7 +429,7 @@ public class FilesMenue : MenueWindow_abstract
 
 	internal void HandleMessageReturn (object sender, MsgArgs e)
 	{
-		if(e.ret == Utils.MsgReturns.CLOSE) //system close message
+		if(e.ret == Utils.MsgReturns.CANCEL) //cancel button
 		{			
 			isBlocked = false;
 			close();
@@ -457,7 +457,7 @@ public class FilesMenue : MenueWindow_abstract
 	/// </summary>
 	internal void HandleMessageReturn_save (object sender, MsgArgs e)
 	{
-		if(e.ret == Utils.MsgReturns.CLOSE) //system close message
+		if(e.ret == Utils.MsgReturns.CANCEL) //cancel button
 		{			
 			isBlocked = false;
 			close();

@@ -1,7 +1,6 @@
 using UnityEngine;
 
-public class MB_DragNDrop : MonoBehaviour {
-    private DnDObject dndObject = new DnDObject(Enums.Functions.NONE);
+namespace MB_DragNDrop{
     public class DnDObject
     {
         private Enums.Functions function;
@@ -73,6 +72,9 @@ public class MB_DragNDrop : MonoBehaviour {
             }
         }
     }
+
+public class MB_DragNDrop : MonoBehaviour {
+    private DnDObject dndObject = new DnDObject(Enums.Functions.NONE);
 
     private Enums.Functions fkt;
     public Enums.Functions Fkt
@@ -152,4 +154,5 @@ public class MB_DragNDrop : MonoBehaviour {
         }
     }
 
+}
 }

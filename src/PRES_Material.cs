@@ -76,6 +76,9 @@ public class PRES_Material : WRAPPER_Material
         initialize(material == null ? this.Base_Material : material.Base_Material);
     }
 
+    // no optimized variants of the shaders are known here: the shader stays
+    private Shader getOptimizedShader(Material material) { return material.shader; }
+
     private void initialize(Material material)
     {
         // init
@@ -226,8 +229,7 @@ public class PRES_Material : WRAPPER_Material
             settings.settingsTable[texSlots.Length * 3 + 7] = new object[] { "bumpness#0", GetFloat("_Bumpness") };
         if (HasProperty("_Lighting"))
             settings.settingsTable[texSlots.Length * 3 + 8] = new object[] { "brightness#0", GetFloat("_Lighting") };
-        // This checks _Lighting, not _SelfIllum, before reading _SelfIllum.
-        if (HasProperty("_Lighting"))
+        if (HasProperty("_SelfIllum"))
             settings.settingsTable[texSlots.Length * 3 + 9] = new object[] { "selfIllum#0", GetFloat("_SelfIllum") };
         if (animColors != null)
             settings.settingsTable[texSlots.Length * 3 + 10] = new object[] { "animColors#0", animColors };
@@ -653,7 +655,7 @@ public class PRES_Material : WRAPPER_Material
                 bool init = texSlots[1].GetTexture() == null;
                 this.currentTexSlot = 1;
                 this.DnDTexture     = (PRES_Texture2D)dragObject.Content;
-                this.DnDTexture.lastdropFkt = dragObject.Function;
+                texSlots[1].GetTexture().lastdropFkt = dragObject.Function;
                 if(init)
                     texSlots[currentTexSlot].setOffsetValueAndScale(rayHit, true);
                 setTexSlotValues(this.currentTexSlot);

@@ -399,7 +399,7 @@ public class PresEditmode : MonoBehaviour {
                 // ff runs from 0 to 5.625 over the 16 cells, so Ceil never reaches past index 6 of
                 // maincolors, the red that closes the hue circle.
                 float ff = (float)q / aa.Length * 6f;
-                aa[q] = Vector4.Lerp(maincolors[(int)Mathf.Floor(ff)], maincolors[(int)Mathf.Ceil(ff)], ff * 6f % 1f);
+                aa[q] = Vector4.Lerp(maincolors[(int)Mathf.Floor(ff)], maincolors[(int)Mathf.Ceil(ff)], ff % 1f);
             }
             ColorTableTex.SetPixels(aa);
         }

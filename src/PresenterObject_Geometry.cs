@@ -37,9 +37,9 @@ public class PresenterObject_Geometry : APresenterObject,IDropable {
 			aClip.name="aClip";
 			this.animation.AddClip(aClip, "aClip");
 			this.animation.clip=aClip;
-			// Playback waits until text output is in SHOW mode, then waits one frame more before
+			// Playback waits until text output is in READY mode, then waits one frame more before
 			// starting.
-			while(Textout.currentMode!=Textout.MODE.SHOW){yield return 0;}
+			while(Textout.currentMode!=Textout.Modes.READY){yield return 0;}
 			yield return 0;
 			this.animation.Play(aClip.name);
 			

@@ -350,7 +350,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
                     poLOD.symbolObject = this;
                     poLOD.instanceCount = i;
                     poLOD.isRayCollision = true;
-                    rayGOs[i].layer = (int)Enums.Layers.RayCheckForY;    //rayCheck Layer
+                    rayGOs[i].layer = (int)Enums.Layers.RaycheckForZ;    //rayCheck Layer
                     rayGOs[i].renderer.enabled = false;
                     // Ray meshes are invisible triggers on the ray-check layer. setTransforms of
                     // later symbols casts rays against them to find floor height.
@@ -534,8 +534,6 @@ public class PresenterSymbolObject : APresenterSymbolObject
             
 
             vertexCount += meshes[meshIndex].vertexCount;
-            // A batch is marked as a ground object if any of its copies has Y below 0.01.
-            isGroundObject |= (getPositionFromMatrix(transforms[i]).y * 1000) < 10f;    //true if one mesh is near layer 22 (indicator for mirrors at the moment) -> own layer for animation!
             
             // The copy that goes over the limit starts the next batch. A single mesh larger than
             // the limit still forms a batch of its own.
@@ -545,12 +543,12 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 ALCombineInstanceArray.Add(isGroundObject);
                 isGroundObject = false; //reset
                 ALCombine.Clear();
-                // The flag was already reset, so the ground check of the copy that moves on is not
-                // carried into the new batch.
                 vertexCount = meshes[meshIndex].vertexCount; //new meshes count on top
                 cominbedMeshCount++;
             }
 
+            // A batch is marked as a ground object if any of its copies has Y below 0.01.
+            isGroundObject |= (getPositionFromMatrix(transforms[i]).y * 1000) < 10f;    //true if one mesh is near layer 22 (indicator for mirrors at the moment) -> own layer for animation!
             ALCombine.Add(combineInstance);
         }
 

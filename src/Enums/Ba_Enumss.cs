@@ -46,7 +46,8 @@ namespace Enums{
 		_NOSCALE = 16, //don't change scale and offset when mapping is changed
 		_NOXSCALE = 32,  
 		MIRROR = 64, //Texture is mirrored at Y-Axis
-		LOGO_ONLY = 128//Texture could be mapped only once on a surface
+		LOGO_ONLY = 128,//Texture could be mapped only once on a surface
+		FakeY = 256, FakeZ = 512, CalculateY = 1024, UseSlopeYForScale = 2048, UseSlopeXForScale = 4096
 	};
 }
 //messages that can be use in Ba_Message

@@ -14,7 +14,7 @@ namespace Utils{
 		public object[] ret = null;
 
 		public MsgArgs1() {}
-		public MsgArgs1(object[] _ret) {
+		public MsgArgs1(params object[] _ret) {
 			ret = _ret;
 		}
 	}

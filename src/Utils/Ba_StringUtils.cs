@@ -12,7 +12,7 @@ namespace Utils{
 		public static string getRelativePath(string p,string o) {
 			return p.Substring (p.LastIndexOf (o));
 		}
-		public static string clearString(string p){
+		public static string clearString(this string p){
 			// Only lowercase umlauts and ß are replaced, so "Größe" becomes "Groesze".
 			p=p.Replace ("ß","sz").Replace ("ü","ue").Replace ("ö","oe").Replace ("ä","ae").Replace(" ","_");
 			return p;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 
 [RequireComponent(typeof(CharacterController)) , RequireComponent(typeof(Camera))]
-public class ExamineWalker : MonoBehaviour, INavigation
+public class FPSWalker : MonoBehaviour, INavigation
 {
 	public bool flyMode = true;
 	public bool doFlash=true;
@@ -41,6 +41,10 @@ public class ExamineWalker : MonoBehaviour, INavigation
 	
 	private CharacterController controller;
 	public static Camera mainCam;
+	// camera position, squared change of its euler angles and position since the last frame
+	public static Vector3 camPosition;
+	public static float sqEuler, sqDist;
+	private static Vector3 lastEuler;
 	
 	private Vector3 mPosOnDown = Vector3.zero;
 	
@@ -52,7 +56,7 @@ public class ExamineWalker : MonoBehaviour, INavigation
 	public float mouseDensity=1.0f;
 	
 	private float angle;
-	private bool doAutoRotate;
+	public static bool doAutoRotate;
 	
 	private static float camViewAngle =  0.09f; 
 	private float minLodDist=12f;
@@ -85,6 +89,11 @@ public class ExamineWalker : MonoBehaviour, INavigation
 	
 	private void Update()
 	{
+		Vector3 euler = mainCam.transform.eulerAngles;
+		sqEuler = (euler - lastEuler).sqrMagnitude;
+		sqDist = (mainCam.transform.position - camPosition).sqrMagnitude;
+		lastEuler = euler;
+		camPosition = mainCam.transform.position;
 		if(!disabled){
 		
 			mainCam.farClipPlane =500f;        								
@@ -248,16 +257,24 @@ public class ExamineWalker : MonoBehaviour, INavigation
 	}
 	
 	public void setData(object[] o){
+		if(o == null) return;
+		switch((string)o[0]){
+			case "next": setNextViewPoint(); break;
+			case "reset": reset(); break;
+			case "firstViewpoint": setFirstViewPoint(); break;
+		}
 	}
 	
-	public void setViewpoints(float[][] vp){
+	// each viewpoint: position xyz, yaw in w
+	public void setViewpoints(Vector4[] vp){
 		vpCounter = 0;
-		viewpoints = vp;
+		viewpoints = new float[vp.Length][];
+		for(int i = 0; i < vp.Length; i++) viewpoints[i] = new float[]{vp[i].x, vp[i].y, vp[i].z, vp[i].w, 0f, 0f};
 	}
 	
 	internal void setFirstViewPoint(){
-		// Uses index 1, so the viewpoint list needs at least two entries.
-		StartCoroutine(setViewpoint(viewpoints[1],false));
+		vpCounter = 0;
+		StartCoroutine(setViewpoint(viewpoints[0],false));
 	}
 	
 	public void setNextViewPoint(){
