@@ -346,6 +346,7 @@ public class Ba_Register : MonoBehaviour {
 		bw.Write(b);
 		
 		bw.Close ();
+		licFileInfo.Refresh(); // Mono's FileInfo otherwise keeps the "missing" it saw before Create
 		licFileInfo.Attributes = FileAttributes.NotContentIndexed;
 		licFileInfo.LastAccessTime = currentTime;
 

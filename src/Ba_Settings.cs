@@ -188,6 +188,9 @@ public class Ba_Settings
                 return true;
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(object))
                 return true;
+            // the file dialog keeps its recent files in an ArrayList (of strings, each checked on its own)
+            if (type == typeof(System.Collections.ArrayList))
+                return true;
             // List<T> only when T itself is allowed.
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                 return IsAllowed(type.GetGenericArguments()[0]);

@@ -365,6 +365,7 @@ public class Ba_Zentrale : MonoBehaviour
 		
 		case Functioncall.DAY_NIGHT:
 			set_Night(!isNight);
+			Ba_Debug.Log("isNight "+isNight);
 			// Sends a synthetic "edit inactive" so navigation is unblocked and billboards are
 			// shown again after the switch.
 			HandleEditActive(null,new MsgArgs1(new object[]{false}));
@@ -556,9 +557,8 @@ public class Ba_Zentrale : MonoBehaviour
 		for(int i=0;i<fps.getViepoints().Length;i++)
 		{
 			yield return 0;
-			// Each file gets the view index, e.g. "a.png" becomes "a_view_0.png". The whole path
-			// is lowercased first.
-			yield return StartCoroutine(co_screenshot_high(p.ToLower().Replace(".png","_view_"+i+".png"),false));
+			// Each file gets the view index, e.g. "a.png" becomes "a_view_0.png".
+			yield return StartCoroutine(co_screenshot_high(p.Replace(".png","_view_"+i+".png"),false));
 			yield return new WaitForSeconds(0.5f);
 			fps.setNextViewPoint();
 			yield return 0;

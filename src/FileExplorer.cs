@@ -245,7 +245,8 @@ public class PlayerLib : MonoBehaviour
             string clearfile = "Data/Symbole_3/" + objName;
             clearfile = clearfile.Replace('/', '\\');
 
-            if (!symbList.Contains(clearfile) && System.IO.File.Exists(clearfile))
+            // relativ zum Arbeitsverzeichnis von 7z (Ordner über Data), nicht zum aktuellen Verzeichnis
+            if (!symbList.Contains(clearfile) && System.IO.File.Exists(System.IO.Path.GetDirectoryName(utDataDir) + "\\" + clearfile))
             {
                 symbList.Add(clearfile);
             }
@@ -261,7 +262,7 @@ public class PlayerLib : MonoBehaviour
                 name = "Data/Symbole_3/Materials/" + name + ".unity3d";
                
                 name = name.Replace('/', '\\');
-                if (!symbList.Contains(name) && System.IO.File.Exists(name))
+                if (!symbList.Contains(name) && System.IO.File.Exists(System.IO.Path.GetDirectoryName(utDataDir) + "\\" + name))
                 {
                     symbList.Add(name);
                 }

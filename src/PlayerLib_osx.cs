@@ -54,7 +54,7 @@ public class PlayerLib_osx : MonoBehaviour
         
         destDir = new System.IO.FileInfo(_filename).DirectoryName + "/";
         zipfile = destDir + filenameWithoutExt + ".app.zip";
-        t7zArg = "a -tzip \"" + zipfile + "\" \"" + macapp_tempdir + "\\\"";
+        t7zArg = "a -tzip \"" + zipfile + "\" \"" + macapp_tempdir + "\"";
         createDataFile();
     }
 
@@ -116,6 +116,7 @@ public class PlayerLib_osx : MonoBehaviour
                 {
                     symbList.Add(dataDir + "Materials\\" + name);
                     symbBundlePath = macContentsPath + "\\Symbole_3\\" + "Materials\\" + name;
+                    System.IO.Directory.CreateDirectory(new System.IO.FileInfo(symbBundlePath).DirectoryName);
                     System.IO.File.Copy(dataDir + "Materials\\" + name, symbBundlePath, true);
                 }
             }

@@ -468,9 +468,11 @@ public class PresenterSymbolObject : APresenterSymbolObject
             gameObject.transform.parent = this.transform;
             gameObject.AddComponent<MeshFilter>().sharedMesh = meshesCombined[i];
 
+            // the renderer that PresenterObject_Geometry requires, also for parts without a material
+            MeshRenderer mr = gameObject.AddComponent<MeshRenderer>();
             if (mat != null)
             {
-                gameObject.AddComponent<MeshRenderer>().sharedMaterial = mat;  //apply default material
+                mr.sharedMaterial = mat;  //apply default material
             }
             if (mirrorOnGround[i])
             {
