@@ -748,7 +748,6 @@ namespace UnityEngine
 		public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
 		public byte[] bytes { get { return data ?? new byte[0]; } }
 		public string text { get { return data == null ? "" : Encoding.UTF8.GetString(data).TrimStart('\uFEFF'); } }
-		public Texture2D texture { get { var t = new Texture2D(2, 2); if (data != null) t.LoadImage(data); return t; } }
 		public AssetBundle assetBundle { get { return data == null ? null : bundle ?? (bundle = AssetBundle.FromObj(Path.GetFileNameWithoutExtension(path), text)); } }
 		public void Dispose() { }
 		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace('+', ' ')); }

@@ -192,11 +192,6 @@ namespace UnityEngine
 				return F(r);
 			}
 		}
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			float w = 1f / (m30 * v.x + m31 * v.y + m32 * v.z + m33);
-			return MultiplyPoint3x4(v) * w;
-		}
 		public Vector3 MultiplyPoint3x4(Vector3 v) => MultiplyVector(v) + new Vector3(m03, m13, m23);
 		public Vector3 MultiplyVector(Vector3 v) => new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
 	}
@@ -253,7 +248,6 @@ namespace UnityEngine
 		public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
 		public Vector3 origin { get { return o; } set { o = value; } }
 		public Vector3 direction { get { return d; } set { d = value.normalized; } }
-		public Vector3 GetPoint(float distance) => o + d * distance;
 	}
 
 	public static class Mathf
