@@ -78,7 +78,7 @@ public class OptionsLicenceTests
 	[InlineData("installation", "Kopieren Sie bitte Ihre gültige Lizenzdatei")]
 	[InlineData("evaluation\n2099-12-31\n0123456789abcdef", "Ungültiger Lizenzschlüssel")]
 	[InlineData("ABCD-1234", "Registration_FAILED")]
-	public void LicenceCheckEndsInThePlayer(string licence, string message) => With.Run(new[] { licence, message }, a =>
+	public void LicenceCheckEndsInThePlayer(string licence, string message) => Sandbox.Run(new[] { licence, message }, a =>
 	{
 		KeepRegistration(() =>
 		{
@@ -133,7 +133,7 @@ public class OptionsLicenceTests
 	[InlineData("1", "No", MsgReturns.NO)]
 	[InlineData("0", "Abbrechen", MsgReturns.CANCEL)]
 	[InlineData("1", "OK", MsgReturns.OK)]
-	public void MessageAnswers(string language, string button, MsgReturns answer) => With.Run(new[] { language, button, answer.ToString() }, a =>
+	public void MessageAnswers(string language, string button, MsgReturns answer) => Sandbox.Run(new[] { language, button, answer.ToString() }, a =>
 	{
 		Install.Start();
 		Sandbox.Frames(2);
@@ -150,13 +150,4 @@ public class OptionsLicenceTests
 		Assert.Empty(Messages());
 	});
 
-	// Hands a theory's values into the sandbox (the body must capture nothing).
-	[Serializable]
-	internal class With
-	{
-		string[] args;
-		Action<string[]> body;
-		void Go() { body(args); }
-		public static void Run(string[] args, Action<string[]> body) { Sandbox.Run(new With { args = args, body = body }.Go); }
-	}
 }

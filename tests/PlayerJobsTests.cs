@@ -78,7 +78,6 @@ public class PlayerJobsTests
 	static float[][] Viewpoints(FPSWalker w) { return (float[][])typeof(FPSWalker).GetMethod("getViepoints", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, null); }
 
 	// Theory values reach the sandbox through the process environment (its body may capture nothing).
-	static string Arg { get { return Environment.GetEnvironmentVariable("TAP_ARG"); } }
 
 	[Fact]
 	public void StartOpensTheSavedSceneAsPlayer()
@@ -240,9 +239,9 @@ public class PlayerJobsTests
 	[Theory, InlineData("yes"), InlineData("no"), InlineData("cancel")]
 	public void EditorWithChangesAsksBeforeQuitting(string answer)
 	{
-		Environment.SetEnvironmentVariable("TAP_ARG", answer);
-		Sandbox.Run(() =>
+		Sandbox.Run(new[] { answer }, a =>
 		{
+			string Arg = a[0];
 			Editor.Start();
 			Fixture.Symbol("tap_box", Fixture.Cube("body", "tap_red"));
 			string prs = Fixture.Scene("tap_quit.prs", Fixture.Line("tap_box", 0, 0, 0));
@@ -265,9 +264,9 @@ public class PlayerJobsTests
 	[Theory, InlineData(1), InlineData(0)]
 	public void FewViewpointsWrapRound(int count)
 	{
-		Environment.SetEnvironmentVariable("TAP_ARG", count.ToString());
-		Sandbox.Run(() =>
+		Sandbox.Run(new[] { count.ToString() }, a =>
 		{
+			string Arg = a[0];
 			Editor.Start();
 			Fixture.Symbol("tap_box", Fixture.Cube("body", "tap_red"));
 			var lines = new List<string> { Fixture.Line("tap_box", 0, 0, 0) };

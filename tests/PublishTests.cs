@@ -57,16 +57,6 @@ public class PublishTests
 		return s.Split('\n').Where(l => l.StartsWith("Path = ")).Select(l => l.Substring(7).Trim()).ToArray();
 	}
 
-	// Hands a theory's values into the sandbox (the body must capture nothing).
-	[Serializable]
-	class With
-	{
-		object[] args;
-		Action<object[]> body;
-		void Go() { body(args); }
-		public static void Run(object[] args, Action<object[]> body) { Sandbox.Run(new With { args = args, body = body }.Go); }
-	}
-
 	static int[] Size(string png)
 	{
 		var t = new Texture2D(1, 1);
@@ -79,7 +69,7 @@ public class PublishTests
 	[Theory]
 	[InlineData("pl{0}", "pl{0}", false)]
 	[InlineData("pl {0} ä", "pl_{0}_ae", true)]
-	public void PlayerIsASelfExtractingExeWithSceneSymbolsAndMaterials(string typed, string file, bool zip) => With.Run(new object[] { typed, file, zip }, a =>
+	public void PlayerIsASelfExtractingExeWithSceneSymbolsAndMaterials(string typed, string file, bool zip) => Sandbox.Run(new object[] { typed, file, zip }, a =>
 	{
 		string id = Begin(), typed = (string)a[0], file = (string)a[1];
 		bool zip = (bool)a[2];
@@ -121,7 +111,7 @@ public class PublishTests
 	[InlineData(KeyCode.None, 0)]
 	[InlineData(KeyCode.LeftAlt, 0)]
 	[InlineData(KeyCode.LeftControl, 2)]
-	public void ScreenshotWritesPngsAndOpensThem(KeyCode key, int views) => With.Run(new object[] { key, views }, a =>
+	public void ScreenshotWritesPngsAndOpensThem(KeyCode key, int views) => Sandbox.Run(new object[] { key, views }, a =>
 	{
 		string id = Begin();
 		Directory.CreateDirectory(Out("screenshots"));

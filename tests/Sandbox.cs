@@ -28,6 +28,17 @@ public static class Sandbox
 		finally { AppDomain.Unload(domain); }
 	}
 
+	/// <summary>Runs a theory's body with its values in its own domain (the body must capture nothing).</summary>
+	public static void Run<T>(T[] args, Action<T[]> body) { Run(new With<T> { args = args, body = body }.Go); }
+
+	[Serializable]
+	class With<T>
+	{
+		public T[] args;
+		public Action<T[]> body;
+		public void Go() { body(args); }
+	}
+
 	/// <summary>Runs frames until the condition holds; fails after the given number.</summary>
 	public static void FramesUntil(Func<bool> condition, int max = 500)
 	{

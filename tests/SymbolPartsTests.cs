@@ -183,7 +183,7 @@ public class SymbolPartsTests
 	[Theory]
 	[InlineData("Fassade rot", "Fassade rot")]
 	[InlineData("logo&12§internal§", "logo -internal only")]
-	public void PictureNameShowsInTheStatusLine(string file, string status) => OptionsLicenceTests.With.Run(new[] { file, status }, a =>
+	public void PictureNameShowsInTheStatusLine(string file, string status) => Sandbox.Run(new[] { file, status }, a =>
 	{
 		SceneShown();
 		string png = Path.Combine(Install.Folder, a[0] + ".png");
