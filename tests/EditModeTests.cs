@@ -16,12 +16,6 @@ public class EditModeTests
 	static void Near(float a, float b) { Assert.True(Mathf.Abs(a - b) < .01f, a + " != " + b); }
 	static void Near(Color a, Color b) { Near(a.r, b.r); Near(a.g, b.g); Near(a.b, b.b); }
 
-	// A fresh program's settings: no folders or names kept from other tests' runs (menueSettings.dat).
-	static void StartEditor()
-	{
-		File.Delete(Path.Combine(Application.dataPath, "menueSettings.dat"));
-		Editor.Start();
-	}
 
 	static void Open(string scene)
 	{
@@ -38,7 +32,7 @@ public class EditModeTests
 	static PRES_Material EditScene(string obj = null)
 	{
 		Fixture.Symbol("TDE_box", obj);
-		StartEditor();
+		Editor.Start();
 		string pics = Directory.CreateDirectory(Path.Combine(Install.Folder, "Pictures")).FullName;
 		File.WriteAllBytes(Path.Combine(pics, "b.png"), Fixture.Png(4, 4, Color.green));
 		File.WriteAllBytes(Path.Combine(pics, "a.png"), Fixture.Png(8, 4, Color.red));
@@ -156,7 +150,6 @@ public class EditModeTests
 		Drag(PicA, OnBox());
 		Click();
 		string id = m.DnDTexture.UniqueId, b = Path.Combine(Install.Folder, "Pictures", "b.png");
-		File.WriteAllText("presenter.license", "installation"); // the header takes its first line: the installer's placeholder, which passes no check
 		GUIHost.Click(T("file")); Sandbox.Frames(1);
 		GUIHost.Click(T("save")); Sandbox.Frames(2);
 		Assert.True(File.Exists(Path.Combine(Install.Folder, "scenes", "tde.prs.bin")));
@@ -329,7 +322,7 @@ public class EditModeTests
 	{
 		Fixture.Symbol("TDE_cvb", Fixture.Cube("body", "tde_CVB"));
 		Fixture.MaterialBundle("tde_cvb");
-		StartEditor();
+		Editor.Start();
 		Directory.CreateDirectory(Path.Combine(Install.Folder, "scenes"));
 		Fixture.Scene("scenes/tdc.prs", Fixture.Line("TDE_cvb", 0, 0, 0, 1, 0, 154));
 		Open("tdc");

@@ -14,13 +14,10 @@ public class EditorFileTests
 	static string Settings => Path.Combine(Application.dataPath, "menueSettings.dat");
 
 	// The editor behind the check (without dialog settings of other tests unless kept), the body, then the
-	// settings removed unless kept for a next run. Save reads the licence file's first line.
+	// settings removed unless kept for a next run.
 	static void Go(System.Action body, bool fresh = true, bool keep = false)
 	{
-		if (fresh) File.Delete(Settings);
-		Editor.Start();
-		Utils.ApplicationStatus.isSaved = true; // an editor's start opens no player .bin, which leaves it unsaved
-		File.WriteAllText("presenter.license", "installation");
+		Editor.Start(keepSettings: !fresh);
 		Directory.CreateDirectory("scenes");
 		try { body(); }
 		finally { if (!keep) File.Delete(Settings); }

@@ -63,8 +63,10 @@ public static class Fixture
 /// </summary>
 public static class Editor
 {
-	public static Ba_Zentrale Start(Ba_Register.RegisterResult result = Ba_Register.RegisterResult.EDITOR)
+	public static Ba_Zentrale Start(Ba_Register.RegisterResult result = Ba_Register.RegisterResult.EDITOR, bool keepSettings = false)
 	{
+		// a fresh program's dialog settings, unless a test keeps those of its earlier run
+		if (!keepSettings) File.Delete(Path.Combine(Application.dataPath, "menueSettings.dat"));
 		var main = Install.Start();
 		Sandbox.FramesUntil(() => Object.FindSceneObjectsOfType(typeof(PlayerMenue)).Length > 0);
 		typeof(Ba_Register).GetField("ok", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, result);
@@ -79,6 +81,9 @@ public static class Editor
 		PresEditmode.DragActive += z.HandleEditActive;
 		PRES_Material.MouseValuesActive += z.HandleEditActive;
 		z.menueBehaviour.setSkin(z.skin);
+		// Saving puts the licence file's first line into the .bin header: the installer's placeholder, which passes no check.
+		File.WriteAllText("presenter.license", "installation");
+		Utils.ApplicationStatus.isSaved = true; // an editor's start opens no player .bin, which leaves it unsaved
 		Sandbox.Frames(3);
 		return z;
 	}

@@ -40,7 +40,6 @@ public class PlayerJobsTests
 			Ba_Zentrale.set_Night(true);
 			Ba_Zentrale.Sunlight.enabled = true;
 			Ba_Zentrale.Sunlight.intensity = 0.6f;
-			License();
 			Directory.CreateDirectory(Path.GetDirectoryName(Bin));
 			Ba_Save_scene.writeBin(Path.Combine(Path.GetDirectoryName(Bin), "presenterplayer"));
 			File.Delete(png);
@@ -48,8 +47,6 @@ public class PlayerJobsTests
 		made = true;
 	}
 
-	// writeBin puts the licence file's first line in its header: the installer's placeholder, which passes no check.
-	static void License() { File.WriteAllText("presenter.license", "installation"); }
 
 	static void Load(string prs)
 	{
@@ -246,7 +243,6 @@ public class PlayerJobsTests
 			Fixture.Symbol("tap_box", Fixture.Cube("body", "tap_red"));
 			string prs = Fixture.Scene("tap_quit.prs", Fixture.Line("tap_box", 0, 0, 0));
 			Load(prs);
-			License();
 			Click("Night/Day");
 			Application.Quit();
 			Sandbox.Frames(1);

@@ -13,10 +13,7 @@ public class PublishTests
 	// The editor with scene s<id>.prs (a symbol with its material bundle, two viewpoints) opened through the dialog.
 	static string Begin()
 	{
-		File.Delete(Path.Combine(Application.dataPath, "menueSettings.dat"));
 		Editor.Start();
-		// writeBin puts the licence file's first line in the header: the installer's placeholder, which passes no check.
-		File.WriteAllText("presenter.license", "installation");
 		string id = Guid.NewGuid().ToString("N").Substring(0, 8);
 		Fixture.Symbol("pubs_" + id, Fixture.Cube("body", "pubm" + id));
 		Fixture.MaterialBundle("pubm" + id);
