@@ -186,7 +186,7 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 	
 	public void startCheckUpdate(string filename)
 	{
-		this.currentOpenFilename = filename.ToLower();
+		this.currentOpenFilename = filename;
 		base.StopCoroutine("checkUpdate");
 		base.StartCoroutine("checkUpdate");
 	}

@@ -144,8 +144,8 @@ public class EditorFileTests
 		Fixture.Symbol("TBC_keep");
 		Fixture.Symbol("TBC_move");
 		// a terrain line keeps positions as they are (no centring), so one line's change moves no other symbol
-		string scene = Fixture.Scene("scenes/live.prs", Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 5, 5, 0), Fixture.Line("TER_x", 0, 0, 0));
-		Dialog("open", "live", "open");
+		string scene = Fixture.Scene("scenes/Live.prs", Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 5, 5, 0), Fixture.Line("TER_x", 0, 0, 0));
+		Dialog("open", "Live", "open"); // a capital letter, which the watch must keep
 		Loaded();
 		MeshFilter keep = GameObject.Find("PO_TBC_keep&7&").GetComponentInChildren<MeshFilter>(), move = GameObject.Find("PO_TBC_move&7&").GetComponentInChildren<MeshFilter>();
 		File.WriteAllLines(scene, new[] { Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 9, 5, 0), Fixture.Line("TER_x", 0, 0, 0) });
@@ -199,12 +199,12 @@ public class EditorFileTests
 		Dialog("open", "orig", "open");
 		Loaded();
 		Press(T("Night/Day"));
-		Dialog("saveAs", "copy", "save");
-		string copy = Path.Combine(Install.Folder, "scenes", "copy.prs");
+		Dialog("saveAs", "Copy", "save");
+		string copy = Path.Combine(Install.Folder, "scenes", "Copy.prs");
 		Assert.Equal(File.ReadAllText(scene), File.ReadAllText(copy));
 		Assert.Equal(new[] { "TBE_box&7&", "TER_x&7&" }, ReadBin(copy + ".bin").symbols);
 		Assert.False(File.Exists(scene + ".bin"));
-		Assert.EndsWith("copy.prs", Utils.ApplicationStatus.LoadedFilename);
+		Assert.EndsWith("Copy.prs", Utils.ApplicationStatus.LoadedFilename);
 		Assert.True(Utils.ApplicationStatus.isSaved); // issue 10, 8
 		Sandbox.Frames(30); // the watch takes the copy's time after half a second
 		File.WriteAllLines(copy, new[] { Fixture.Line("TBE_box", 7, 1, 0), Fixture.Line("TER_x", 0, 0, 0) });
