@@ -240,7 +240,6 @@ public class EditorFileTests
 	[Fact]
 	public void ExportedStyleImportsBack() => Sandbox.Run(() => Go(() =>
 	{
-		Directory.CreateDirectory("OUTPUT/styles"); // as installed
 		Fixture.Symbol("TBG_box", Fixture.Cube("body", "tbclay"));
 		Fixture.Scene("scenes/styled.prs", Fixture.Line("TBG_box", 1, 1, 0));
 		Dialog("open", "styled", "open");

@@ -70,7 +70,6 @@ public class PublishTests
 	{
 		string id = Begin(), typed = (string)a[0], file = (string)a[1];
 		bool zip = (bool)a[2];
-		Directory.CreateDirectory(Out("player"));
 		Publish("player", string.Format(typed, id), zip ? "email" : null);
 		Sandbox.FramesUntil(() => Shows(T("startPlayer")));
 		string exe = Path.Combine(Out("player"), string.Format(file, id) + ".exe");
@@ -92,7 +91,6 @@ public class PublishTests
 	public void MacPlayerIsAnAppWithSceneSymbolsAndMaterials() => Sandbox.Run(() =>
 	{
 		string id = Begin();
-		Directory.CreateDirectory(Out("player"));
 		Publish("macplayer", "mac" + id, "create_zip");
 		string app = Path.Combine(Out("player"), "mac" + id + ".app"), zip = app + ".zip";
 		Sandbox.FramesUntil(() => File.Exists(zip));
@@ -111,7 +109,6 @@ public class PublishTests
 	public void ScreenshotWritesPngsAndOpensThem(KeyCode key, int views) => Sandbox.Run(new object[] { key, views }, a =>
 	{
 		string id = Begin();
-		Directory.CreateDirectory(Out("screenshots"));
 		Input.PressKey((KeyCode)a[0]);
 		Publish("screenshot", "shot" + id, "open");
 		Input.ReleaseKey((KeyCode)a[0]);

@@ -63,6 +63,7 @@ public static class Install
 		Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "presenter_" + Guid.NewGuid().ToString("N"));
 		System.IO.Directory.CreateDirectory(Folder);
 		System.IO.Directory.SetCurrentDirectory(Folder);
+		foreach (var dir in new[] { "player", "screenshots", "styles", "panos" }) System.IO.Directory.CreateDirectory(System.IO.Path.Combine("OUTPUT", dir)); // as the example's build makes them
 		prepare?.Invoke(Folder);
 		var main = Scene.Build();
 		Engine.Frame();
