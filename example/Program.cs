@@ -116,8 +116,8 @@ public static class Program
 					case "hold": Input.PressKey(Key(w[0])); break;
 					case "release": Input.ReleaseKey(Key(w[0])); break;
 					case "mouse": Input.MoveMouse(F(w[0]), F(w[1])); break;
-					case "down": Input.PressMouse(0); break;
-					case "up": Input.ReleaseMouse(0); break;
+					case "down": Input.PressMouse(w.Length > 0 ? int.Parse(w[0]) : 0); break;
+					case "up": Input.ReleaseMouse(w.Length > 0 ? int.Parse(w[0]) : 0); break;
 					case "scroll": Input.Scroll(F(w[0])); break;
 					case "wait": frames = int.Parse(w[0]); break;
 					case "screen": foreach (var c in GUIHost.Controls) Console.WriteLine(c); break;

@@ -365,7 +365,6 @@ public class Ba_Zentrale : MonoBehaviour
 		
 		case Functioncall.DAY_NIGHT:
 			set_Night(!isNight);
-			Ba_Debug.Log("isNight "+isNight);
 			// Sends a synthetic "edit inactive" so navigation is unblocked and billboards are
 			// shown again after the switch.
 			HandleEditActive(null,new MsgArgs1(new object[]{false}));

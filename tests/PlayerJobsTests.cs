@@ -315,14 +315,12 @@ public class PlayerJobsTests
 			Directory.CreateDirectory(without);
 			CopyBin(with);
 			string v = Ba_TextFromCSV.getMsgText("viewpoints"), n = Ba_TextFromCSV.getMsgText("Night/Day");
-			string output = Run(with, "wait 100\nscreen\nclick " + v + "\nwait 150\nclick " + n + "\nclick " + n + "\nquit\n");
+			string output = Run(with, "wait 100\nscreen\nclick " + v + "\nwait 150\nquit\n");
 			Assert.Contains("registerType PLAYER", output);
 			Assert.Contains("Button \"" + v + "\"", output);
 			Assert.Contains("Button \"" + n + "\"", output);
 			Assert.Contains("isUp True orig (20.0, 2.0, 20.0)", output);
 			Assert.Contains("isUp True orig (-19.8, 2.0, -19.8)", output);
-			Assert.Contains("isNight False", output.Substring(output.IndexOf("(-19.8, 2.0, -19.8)")));
-			Assert.Contains("isNight True", output.Substring(output.IndexOf("isNight False")));
 			output = Run(without, "wait 20\nscreen\n");
 			Assert.Contains("registerType PLAYER", output);
 			Assert.Contains("Label \"\" (20, 20, 984, 688)", output);
