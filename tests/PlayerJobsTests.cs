@@ -111,6 +111,26 @@ public class PlayerJobsTests
 		});
 	}
 
+	[Serializable]
+	public class Foreign { public static bool made; [System.Runtime.Serialization.OnDeserialized] void Made(System.Runtime.Serialization.StreamingContext c) { made = true; } }
+
+	// Issue 20.1: the symbol section of the player's .bin is read as the types written there; an object of another type is never made
+	[Fact]
+	public void BinWithAnotherTypeInItsSymbolSectionMakesNothingOfIt() => Sandbox.Run(() =>
+	{
+		Install.Start(f =>
+		{
+			using (var w = new BinaryWriter(File.Create(Path.Combine(f, "presenterplayer.bin"))))
+			{
+				w.Write("pepPRESENTER binFile"); w.Write("version:3.1"); w.Write("lic"); w.Write(1); w.Write(w.BaseStream.Position + 8);
+				w.Write("[SYMBOLE_DATA_DICTIONARY]");
+				new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(w.BaseStream, new Foreign());
+			}
+		});
+		Sandbox.Frames(100);
+		Assert.False(Foreign.made);
+	});
+
 	[Fact]
 	public void ViewpointsButtonGoesToTheNextViewpointWithFlashAndWraps()
 	{
