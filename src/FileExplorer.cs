@@ -360,7 +360,7 @@ public class PlayerLib : MonoBehaviour
                 try
                 {   
                 
-                    return item.ProcessName.Contains(filenameWithoutExt);
+                    return item.ProcessName.Equals(filenameWithoutExt, StringComparison.OrdinalIgnoreCase); // the running <name>.exe, no other program
                 }
                 catch (Exception)
                 {

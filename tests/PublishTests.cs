@@ -70,8 +70,13 @@ public class PublishTests
 	{
 		string id = Begin(), typed = (string)a[0], file = (string)a[1];
 		bool zip = (bool)a[2];
+		string other = Path.Combine(Install.Folder, string.Format(file, id) + "x");
+		File.Copy("/bin/sleep", other);
+		var running = Process.Start(other, "60");
 		Publish("player", string.Format(typed, id), zip ? "email" : null);
 		Sandbox.FramesUntil(() => Shows(T("startPlayer")));
+		Assert.False(running.HasExited); // Issue 20.19: a program whose name only holds the player's name runs on
+		running.Kill();
 		string exe = Path.Combine(Out("player"), string.Format(file, id) + ".exe");
 		byte[] sfx = File.ReadAllBytes(Path.Combine(Application.dataPath, "zipsource", "7zS.sfx")), bytes = File.ReadAllBytes(exe);
 		Assert.Equal(sfx, bytes.Take(sfx.Length));
