@@ -97,14 +97,15 @@ public class Ba_Settings
 			var o = getObjectsToSerialize();
             foreach (object O in o)
                 formatter.Serialize(SaveFileStream, O);
-            // Serialising to memory first means a failure writes nothing to bw. The length prefix
-            // lets readFromStream take exactly this block.
+            // Serialising to memory first means a failure writes only an empty block to bw. The
+            // length prefix lets readFromStream take exactly this block.
             bw.Write((int)SaveFileStream.Length);
             SaveFileStream.WriteTo(bw.BaseStream);
         }
         catch (Exception e)
         {
             Debug.Log("settingsSaveERROR: " + e.Message);
+            bw.Write(0);
         }
         finally
         {

@@ -337,5 +337,14 @@ public class EditorFileTests
 		Assert.Null(Read(new Hashtable(), 0)); // a type not allowed: nothing is read
 		Assert.Null(Read(0.5f, 1)); // another version: dropped
 		File.Delete(file);
+		// Issue 20.21: a block that cannot be written still takes its place in the stream, so what follows it reads back
+		var s = new MemoryStream();
+		var bw = new BinaryWriter(s);
+		new Ba_Settings { settingsTable = new[] { new object[] { "v", new EditorFileTests() } } }.writeInStream(bw);
+		bw.Write(7);
+		s.Position = 0;
+		var br = new BinaryReader(s);
+		new Ba_Settings().readFromStream(br);
+		Assert.Equal(7, br.ReadInt32());
 	});
 }
