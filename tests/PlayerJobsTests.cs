@@ -108,6 +108,7 @@ public class PlayerJobsTests
 			Assert.Equal(Color.green, ((Texture2D)mat.GetTexture("_MainTex")).GetPixel(0, 0));
 			Assert.True(Ba_Zentrale.isNight && Ba_Zentrale.Sunlight.enabled);
 			Assert.Equal(0.6f, Ba_Zentrale.Sunlight.intensity);
+			Assert.Equal("file:///tmp/a.bin", Utils.ApplicationStatus.getURL("/tmp/a.bin")); // Issue 20.15: a Linux player's file URL keeps its slashes
 		});
 	}
 

@@ -22,14 +22,14 @@ namespace Utils{
 			}
 		}
 		/// <summary>
-		/// The web player uses the path unchanged. On macOS backslashes become slashes; on other
-		/// platforms slashes become backslashes.
+		/// The web player uses the path unchanged. On the Windows player slashes become backslashes;
+		/// on other platforms backslashes become slashes.
 		/// </summary>
 		public static string getURL(string s) {
 			if (Application.isWebPlayer) {
 				return s;
 			}
-			if (Application.platform == RuntimePlatform.OSXPlayer) {
+			if (Application.platform != RuntimePlatform.WindowsPlayer) {
 				return "file://" + s.Trim().Replace("\\", "/");
 			} else {
 				return "file://" + s.Trim().Replace("/", "\\");
