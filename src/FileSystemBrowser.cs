@@ -181,9 +181,10 @@ public class FileSystemBrowser
             GUILayout.Space((i + 1) * 10f);
             if (GUILayout.Button(new GUIContent(splitPath[i], dirTexture), dirStyle))
             {
-                // LastIndexOf finds the last occurrence of the segment name, so if a later segment
-                // has the same name the path is cut after that later one, not at row i.
-                setCurrentDirectory(currentDir.FullName.Substring(0, currentDir.FullName.LastIndexOf(splitPath[i]) + splitPath[i].Length));
+                // Row i is the ancestor one level up for each row below it.
+                DirectoryInfo up = currentDir;
+                for (int k = i + 1; k < splitPath.Length; k++) up = up.Parent;
+                setCurrentDirectory(up);
                 showDirTree = false;
             }
             GUILayout.EndHorizontal();
@@ -217,14 +218,13 @@ public class FileSystemBrowser
                 else
                 {
                     // At the root the directory becomes null, which shows the drive list.
-                    // Returning here skips the EndVertical below.
                     currentDir = null;
+                    GUILayout.EndVertical();
                     return false;
                 }
             }
-            // Runs after setCurrentDirectory has already raised the event, so going up by ".." in
-            // absolute mode reports the parent twice.
-            _invoke(currentDir.FullName);
+            // setCurrentDirectory has already raised the event in absolute mode.
+            if (relativePathsOnly) _invoke(currentDir.FullName);
         }
         #endregion
 
@@ -271,12 +271,23 @@ public class FileSystemBrowser
         string label;
 
         //because filepattern doesnt work with capital letters we need to do it manually
-        foreach (FileInfo f in location.GetFiles("*.*"))
+        FileInfo[] files;
+        try
         {
-            // This is a substring test on the pattern text, so "*.png;*.jpg" matches both
-            // extensions. A file with no extension has an empty extension, which every pattern
-            // contains.
-            if (filePattern.ToLower().Contains(f.Extension.ToLower()))
+            files = location.GetFiles("*.*");
+        }
+        catch (System.Exception e)
+        {
+            // As in DirectoryBrowser: a folder that cannot be listed shows the exception text.
+            GUILayout.Label(e.Message);
+            GUILayout.EndVertical();
+            return;
+        }
+        foreach (FileInfo f in files)
+        {
+            // The pattern is one extension or a comma list of them, such as ".png,.jpg"; only
+            // files whose extension is one of them are listed.
+            if (System.Array.IndexOf(filePattern.ToLower().Split(','), f.Extension.ToLower()) >= 0)
             {
                 label = Path.GetFileNameWithoutExtension(f.Name);
                 // Files are still listed in directory-only mode, but clicking them raises no
@@ -346,9 +357,9 @@ public class FileSystemBrowser
 
         //remove doubles
         DirectoryInfo c = currHistStack.Pop();
-        // This compares references, so an equal path in a different DirectoryInfo object does not
-        // count as the same entry.
-        if (c == this.currentDir)
+        // Compared by full name, as setCurrentDirectory does, since the shown directory may be
+        // another DirectoryInfo object of the same path.
+        if (c.FullName == this.currentDir.FullName)
         {
             currentDir = currHistStack.Pop(); //go back twice since we probably jumped back from an empty directory
         }

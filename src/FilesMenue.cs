@@ -247,8 +247,8 @@ public class FilesMenue : MenueWindow_abstract
 								HandleFilebrowserSelectionChanged(null,new MsgArgs1(recentlyOpenFile));
 								setOK();
 							}
-							// Returning early ends the layout pass before EndVertical, so the
-							// dialog body is not drawn this frame.
+							// Returning early leaves the dialog body undrawn this frame.
+							GUILayout.EndVertical();
 							return;
 						}
 					}
@@ -272,6 +272,7 @@ public class FilesMenue : MenueWindow_abstract
 					// The used-images request returns through OK and then closes the dialog, which
 					// fires OK once more with null args.
 					close();	
+					GUILayout.EndVertical();
 					return;
 				}
 				GUILayout.Space(5);
@@ -291,9 +292,9 @@ public class FilesMenue : MenueWindow_abstract
 				if (GUILayout.Button (Ba_TextFromCSV.getMsgText((string)modesTable[mode][0])))
 				{
 					// Builds the target from the current folder, the typed name and the mode's
-					// extension. It is routed through the selection handler so path, stringToEdit
-					// and ext stay consistent.
-					HandleFilebrowserSelectionChanged(null, new MsgArgs1(path +"\\" + stringToEdit + (string)modesTable[mode][3]));			
+					// extension (the last one of a list such as ".png,.jpg"). It is routed through the
+					// selection handler so path, stringToEdit and ext stay consistent.
+					HandleFilebrowserSelectionChanged(null, new MsgArgs1(path +"\\" + stringToEdit + Path.GetExtension((string)modesTable[mode][3])));			
 						
 					setOK ();
 				}
