@@ -620,7 +620,7 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 		for (int i = 0; i < texCount; i++)
 		{
 			binR.ReadString();
-			Textout.SetProgress("Load Textures...", (float)i / (float)(texCount - 1));
+			Textout.SetProgress("Load Textures...", (float)i / (float)Mathf.Max(1, texCount - 1));
 			yield return 0;
 			var newPt = new PRES_Texture2D();
 			newPt.setSettings(binR);

@@ -15,7 +15,7 @@ public class Ba_TextFromCSV : MonoBehaviour
 	/// </summary>
 	public static string getMsgText(string s)
 	{
-		if (loc_Texte!=null && loc_Texte.ContainsKey(s) && !string.IsNullOrEmpty(loc_Texte[s.Trim()]))
+		if (loc_Texte!=null && loc_Texte.ContainsKey(s.Trim()) && !string.IsNullOrEmpty(loc_Texte[s.Trim()]))
 		{
 			return loc_Texte[s.Trim()].Replace("<br>","\n");
 		}
@@ -28,9 +28,7 @@ public class Ba_TextFromCSV : MonoBehaviour
 	{
 		if (loc_Texte!=null && loc_Texte.ContainsKey(msg.Trim()))
 		{
-			// Presence is checked with the trimmed key but the untrimmed one is written, so
-			// padding adds a new entry.
-			loc_Texte[msg]=text;
+			loc_Texte[msg.Trim()]=text;
 		}
 	}
 	

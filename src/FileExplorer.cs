@@ -258,7 +258,7 @@ public class PlayerLib : MonoBehaviour
             {
 
                 // Text nur einaml!
-                name = iname.Split('&')[0];
+                string name = iname.Split('&')[0];
                 name = "Data/Symbole_3/Materials/" + name + ".unity3d";
                
                 name = name.Replace('/', '\\');

@@ -110,7 +110,7 @@ public class PlayerLib_osx : MonoBehaviour
             {
 
                 // Text nur einaml!
-                name = iname.Split('&')[0];
+                string name = iname.Split('&')[0];
                 name = name + ".unity3d";
                 if (!symbList.Contains(name) && System.IO.File.Exists(dataDir +"Materials\\"+ name))
                 {
@@ -167,6 +167,7 @@ public class PlayerLib_osx : MonoBehaviour
             Debug.Log("ERROR on Zip: " + e.Message);
 
         }
+        p.Dispose();
 
         exit();
 

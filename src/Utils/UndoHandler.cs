@@ -21,6 +21,7 @@ namespace Utils{
 		/// </summary>
 		public T UndoObject {
 			get {
+				if (stack.Count == 0) return default(T);
 				undoind = Mathf.Max(0, undoind-1);
 				return stack [undoind];
 			}
@@ -38,6 +39,7 @@ namespace Utils{
 		/// </summary>
 		public T RedoObject {
 			get {
+				if (stack.Count == 0) return default(T);
 				undoind=Mathf.Min(undoind+1,stack.Count-1);
 				return stack [undoind];
 			}
@@ -45,6 +47,7 @@ namespace Utils{
 
 		public T ResetObject {
 			get {
+				if (stack.Count == 0) return default(T);
 				undoind = 0;
 				return stack [undoind];
 			}
