@@ -20,7 +20,7 @@ public class APresenterObject : MonoBehaviour
                 if (this.renderer != null)
                     renderer.sharedMaterial = p_material.Base_Material;
             }
-            else
+            else if (this.renderer != null)
                 renderer.sharedMaterial = null;
         }
     }
@@ -35,11 +35,11 @@ public class APresenterObject : MonoBehaviour
             if (value != null)
             {
                 // With a presenter material set, the texture goes through it. Otherwise it is
-                // written on the renderer's shared material, which every renderer sharing that
-                // material also shows.
+                // written on the renderer's shared material, if there is one, which every renderer
+                // sharing that material also shows.
                 if (p_material != null)
                     p_material.DnDTexture = value;
-                else
+                else if (this.renderer != null && renderer.sharedMaterial != null)
 				{
 					renderer.sharedMaterial.mainTexture = value.Base_Texture2D;
 				}
