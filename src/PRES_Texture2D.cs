@@ -214,11 +214,12 @@ public class PRES_Texture2D : WRAPPER_Texture2D
   private void downloadImg(string filename)
   {
     // The id pairs the path with the file's last write time, so a later change to the file can be
-    // detected.
-    uniqueId = PRES_Texture2D.getUniqueID(this.fileName);
-    if (uniqueId != "")
+    // detected. A missing file leaves the texture as it is.
+    if (File.Exists(filename))
     {
+      uniqueId = PRES_Texture2D.getUniqueID(filename);
       this.name = filename;
+      this.fileName = filename;
 
       imgDataBytes = File.ReadAllBytes(filename);
 

@@ -113,6 +113,15 @@ public class EditModeTests
 		Input.MoveMouse(800, 691); Sandbox.Frames(1);
 		Input.ReleaseMouse(0); Sandbox.Frames(1);
 		Near(x + 100 * .1f * PresEditmode.screenSizeFactor, row[0].transform.position.x);
+
+		// Issue 21.13: content replaced from another file takes that file's id and name
+		var t = (PRES_Texture2D)row[1].getContent();
+		t.replaceContent(row[0].name);
+		Assert.Equal(PRES_Texture2D.getUniqueID(row[0].name), t.UniqueId);
+		Assert.Equal(row[0].name, t.fileName);
+		// Issue 21.8: a file that is gone leaves the texture as it was
+		t.replaceContent(Path.Combine(Install.Folder, "gone.png"));
+		Assert.Equal(row[0].name, t.fileName);
 	});
 
 	[Fact]
