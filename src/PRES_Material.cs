@@ -786,17 +786,18 @@ public class PRES_Material : WRAPPER_Material
                     break;
                 case Functions.SET_SYMBOL:
                     break;
+                // The previews below count texture use, as the restore on leaving does.
                 case Functions.RESET:
                     if (undoHandler != null)
-                        this.resetTo(this.undoHandler.getLevel(0), true);
+                        this.resetTo(this.undoHandler.getLevel(0), false);
                     break;
                 case Functions.UNDO:
                     if (undoHandler != null)
-                        this.resetTo(this.undoHandler.getLevel(this.undoHandler.getcurrLevel()-1),true);
+                        this.resetTo(this.undoHandler.getLevel(this.undoHandler.getcurrLevel()-1),false);
                     break;
                 case Functions.REDO:
                     if (undoHandler != null)
-                        this.resetTo(this.undoHandler.getLevel(this.undoHandler.getcurrLevel()+1),true);
+                        this.resetTo(this.undoHandler.getLevel(this.undoHandler.getcurrLevel()+1),false);
                     break;
             }
         }

@@ -68,12 +68,13 @@ public class EditModeTests
 
 	static Vector3 OnBox() { RaycastHit h; return OnBox(out h); }
 
-	// Mouse down on a panel plane, moved onto the scene point, held still past the hover delay, released.
-	static void Drag(Vector3 from, Vector3 to)
+	// Mouse down on a panel plane, moved onto the scene point, held still past the hover delay, released (back on the plane: nothing dropped).
+	static void Drag(Vector3 from, Vector3 to, bool back = false)
 	{
 		Input.MoveMouse(from.x, from.y); Sandbox.Frames(1);
 		Input.PressMouse(0); Sandbox.Frames(1);
 		Input.MoveMouse(to.x, to.y); Sandbox.Frames(30);
+		if (back) { Input.MoveMouse(from.x, from.y); Sandbox.Frames(2); }
 		Input.ReleaseMouse(0); Sandbox.Frames(3);
 	}
 
@@ -144,6 +145,10 @@ public class EditModeTests
 	public void UsedImagesShowsOnlyPicturesInUse() => Sandbox.Run(() =>
 	{
 		EditScene();
+		Drag(PicA, OnBox());
+		Click();
+		// Issue 21.12: the reset plane's preview, taken off the box again, leaves a.png's use as it was; b.png replaces it
+		Drag(Reset, OnBox(), true);
 		Drag(PicB, OnBox());
 		Click();
 		GUIHost.Click(T("showPictures")); Sandbox.Frames(2);
