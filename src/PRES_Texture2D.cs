@@ -146,8 +146,8 @@ public class PRES_Texture2D : WRAPPER_Texture2D
   {
     this.name = tex.name;
     this.fileName = tex.name;
-    this.uniqueId = this.fileName + filenameSeparator[0] + imgDataBytes.Length.ToString();
     this.imgDataBytes = tex.EncodeToPNG();
+    this.uniqueId = this.fileName + filenameSeparator[0] + imgDataBytes.Length.ToString();
     resizeToPoT_alpha(maxSize, 1, true);
 
   }
