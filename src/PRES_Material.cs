@@ -379,8 +379,7 @@ public class PRES_Material : WRAPPER_Material
             this.undoHandler.UndoObject = duplicate();
             currentTexSlot = 0;
         }
-
-        if (MouseValuesActive != null) MouseValuesActive(this, new MsgArgs1(new object[] { true }));
+        else if (MouseValuesActive != null) MouseValuesActive(this, new MsgArgs1(new object[] { true }));
         bool isMovable = (Input.GetMouseButton(2) || Input.GetMouseButton(1));
         // The scroll wheel drives a multiplicative zoom. A scroll axis of 1 gives 1 - 0.03 = 0.97,
         // which shrinks scale by 3% per frame. No scroll gives 1 and leaves the scale unchanged.
@@ -625,7 +624,9 @@ public class PRES_Material : WRAPPER_Material
             // from tempMat, the state before hovering, when it exists.
             undoHandler.UndoObject = (this.tempMat != null) ? this.tempMat.duplicate() : this.duplicate();
         }
-        // Clearing tempMat keeps a later setDragOver(false) from rolling the drop back.
+        // Clearing tempMat keeps a later setDragOver(false) from rolling the drop back; its Unity
+        // material is freed as on leaving.
+        if (this.tempMat != null) UnityEngine.Object.Destroy(this.tempMat.Base_Material, 0.0f);
         this.tempMat = null;
         switch(dragObject.Function)
         {
@@ -849,11 +850,11 @@ public class PRES_Material : WRAPPER_Material
                     // clone texture
                     if (mat.GetTexture(propertyName) != null)
                     {
-                        Texture2D newTex = (Texture2D)mat.GetTexture(propertyName);
-                        newTex.anisoLevel = 7;
+                        Texture2D newTex = mat.GetTexture(propertyName) as Texture2D;
+                        if (newTex != null) newTex.anisoLevel = 7;
                         // Only RGB24 and RGBA32 textures are wrapped with their pixels. Other
-                        // formats get an empty PRES_Texture2D.
-                        if (newTex.format == TextureFormat.RGB24 || newTex.format == TextureFormat.RGBA32)
+                        // formats, and textures that are not 2D, get an empty PRES_Texture2D.
+                        if (newTex != null && (newTex.format == TextureFormat.RGB24 || newTex.format == TextureFormat.RGBA32))
                         {
                             texture = new PRES_Texture2D(newTex);
                             this.texture.setTexProps(TextureFormat.RGB24, true);
@@ -955,7 +956,7 @@ public class PRES_Material : WRAPPER_Material
             {
                 currTex = this.texture.Base_Texture2D;
             }
-            if (currTex == null && mat.Base_Material.mainTexture != null)
+            if (currTex == null && propertyName != "_LogoTex" && mat.Base_Material.mainTexture != null)
             {
                 currTex = (Texture2D)mat.Base_Material.mainTexture;
             }
