@@ -134,8 +134,10 @@ public class PresImagePlane : APresenterObject, IPresRowable
     public void destroy()
     {
         Debug.Log("DESTROYED  " + name);
-        // Destroys the shown texture asset as well, so the texture must not be used anywhere else.
+        // Destroys the shown texture asset and the tile's own material as well, so the texture must
+        // not be used anywhere else.
         DestroyImmediate(renderer.sharedMaterial.mainTexture, true);
+        Destroy(material, 0);
         Destroy(gameObject, 0);
     }
 }
