@@ -176,7 +176,7 @@ public class ColorTable : MonoBehaviour {
 	IEnumerator _loadMatRes_c(KeyValuePair<string, PRES_Material> item, bool isUpdate) {
 		string name= item.Key.Split('&')[0];
 		// The null placeholder is added before yielding so entries sharing a material part start
-		// only one download.
+		// only one download. The download is disposed once its bundle is taken.
 		if (!matAssets.ContainsKey(name)) {
 			matAssets.Add(name, null);
 			var url_p= Utils.ApplicationStatus.DataPath+"Materials/"+name.Replace("(Instance)","").Trim()+".unity3d";
@@ -186,14 +186,15 @@ public class ColorTable : MonoBehaviour {
 			if (www_out.error==null) {
 				try {
 					var asbundle= www_out.assetBundle;
-					// A failed load, or a response that is not a bundle, removes the key so later
-					// passes may request it again.
+					// A failed load, or a response that is not a bundle or cannot be read, removes
+					// the key so later passes may request it again.
 					if (asbundle!=null) matAssets[name]= asbundle;
 					else matAssets.Remove(name);
-				} catch {}
+				} catch { matAssets.Remove(name); }
 			} else {
 				matAssets.Remove(name);
 			}
+			www_out.Dispose();
 		}
 		matCounter++;
 		threadCounter--;
@@ -209,10 +210,9 @@ public class ColorTable : MonoBehaviour {
     }
 
 	public void destroyMaterials() {
-		// materials.Count is read before the null check, so this throws if Start has not run.
-		print("materials.Count  "+materials.Count);
 		if (materials == null)
 			return;
+		print("materials.Count  "+materials.Count);
 		foreach (PRES_Material material in materials.Values) {
 			material.destroy();
 		}
