@@ -134,9 +134,9 @@ public class PresImagePlane : APresenterObject, IPresRowable
     public void destroy()
     {
         Debug.Log("DESTROYED  " + name);
-        // Destroys the shown texture asset and the tile's own material as well, so the texture must
-        // not be used anywhere else.
-        DestroyImmediate(renderer.sharedMaterial.mainTexture, true);
+        // Destroys the tile's own material as well, and the shown texture asset unless a material
+        // still uses it.
+        if (!getUsed()) DestroyImmediate(renderer.sharedMaterial.mainTexture, true);
         Destroy(material, 0);
         Destroy(gameObject, 0);
     }

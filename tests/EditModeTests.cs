@@ -128,7 +128,9 @@ public class EditModeTests
 	[Fact]
 	public void ShowPicturesLoadsTheChosenFolderInOrder() => Sandbox.Run(() =>
 	{
-		EditScene();
+		var m = EditScene();
+		Drag(PicB, OnBox());
+		Click();
 		string more = Directory.CreateDirectory(Path.Combine(Install.Folder, "Pictures", "more")).FullName;
 		File.WriteAllBytes(Path.Combine(more, "d.PNG"), Fixture.Png(4, 8, Color.blue));
 		File.WriteAllBytes(Path.Combine(more, "c.png"), Fixture.Png(4, 4, Color.white));
@@ -139,6 +141,8 @@ public class EditModeTests
 		var row = Row();
 		Assert.Equal(new[] { "c.png", "d.PNG" }, row.Select(p => Path.GetFileName(p.name)));
 		Assert.Equal(.5f, row[1].XSize);
+		// Issue 21: the picture in use on the box keeps its texture when the row shows another folder
+		Assert.True(m.GetTexture("_MainTex") != null);
 	});
 
 	[Fact]
