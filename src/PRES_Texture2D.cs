@@ -146,8 +146,8 @@ public class PRES_Texture2D : WRAPPER_Texture2D
   {
     this.name = tex.name;
     this.fileName = tex.name;
-    this.uniqueId = this.fileName + filenameSeparator[0] + imgDataBytes.Length.ToString();
     this.imgDataBytes = tex.EncodeToPNG();
+    this.uniqueId = this.fileName + filenameSeparator[0] + imgDataBytes.Length.ToString();
     resizeToPoT_alpha(maxSize, 1, true);
 
   }
@@ -214,11 +214,12 @@ public class PRES_Texture2D : WRAPPER_Texture2D
   private void downloadImg(string filename)
   {
     // The id pairs the path with the file's last write time, so a later change to the file can be
-    // detected.
-    uniqueId = PRES_Texture2D.getUniqueID(this.fileName);
-    if (uniqueId != "")
+    // detected. A missing file leaves the texture as it is.
+    if (File.Exists(filename))
     {
+      uniqueId = PRES_Texture2D.getUniqueID(filename);
       this.name = filename;
+      this.fileName = filename;
 
       imgDataBytes = File.ReadAllBytes(filename);
 

@@ -68,12 +68,13 @@ public class EditModeTests
 
 	static Vector3 OnBox() { RaycastHit h; return OnBox(out h); }
 
-	// Mouse down on a panel plane, moved onto the scene point, held still past the hover delay, released.
-	static void Drag(Vector3 from, Vector3 to)
+	// Mouse down on a panel plane, moved onto the scene point, held still past the hover delay, released (back on the plane: nothing dropped).
+	static void Drag(Vector3 from, Vector3 to, bool back = false)
 	{
 		Input.MoveMouse(from.x, from.y); Sandbox.Frames(1);
 		Input.PressMouse(0); Sandbox.Frames(1);
 		Input.MoveMouse(to.x, to.y); Sandbox.Frames(30);
+		if (back) { Input.MoveMouse(from.x, from.y); Sandbox.Frames(2); }
 		Input.ReleaseMouse(0); Sandbox.Frames(3);
 	}
 
@@ -113,12 +114,23 @@ public class EditModeTests
 		Input.MoveMouse(800, 691); Sandbox.Frames(1);
 		Input.ReleaseMouse(0); Sandbox.Frames(1);
 		Near(x + 100 * .1f * PresEditmode.screenSizeFactor, row[0].transform.position.x);
+
+		// Issue 21.13: content replaced from another file takes that file's id and name
+		var t = (PRES_Texture2D)row[1].getContent();
+		t.replaceContent(row[0].name);
+		Assert.Equal(PRES_Texture2D.getUniqueID(row[0].name), t.UniqueId);
+		Assert.Equal(row[0].name, t.fileName);
+		// Issue 21.8: a file that is gone leaves the texture as it was
+		t.replaceContent(Path.Combine(Install.Folder, "gone.png"));
+		Assert.Equal(row[0].name, t.fileName);
 	});
 
 	[Fact]
 	public void ShowPicturesLoadsTheChosenFolderInOrder() => Sandbox.Run(() =>
 	{
-		EditScene();
+		var m = EditScene();
+		Drag(PicB, OnBox());
+		Click();
 		string more = Directory.CreateDirectory(Path.Combine(Install.Folder, "Pictures", "more")).FullName;
 		File.WriteAllBytes(Path.Combine(more, "d.PNG"), Fixture.Png(4, 8, Color.blue));
 		File.WriteAllBytes(Path.Combine(more, "c.png"), Fixture.Png(4, 4, Color.white));
@@ -129,12 +141,18 @@ public class EditModeTests
 		var row = Row();
 		Assert.Equal(new[] { "c.png", "d.PNG" }, row.Select(p => Path.GetFileName(p.name)));
 		Assert.Equal(.5f, row[1].XSize);
+		// Issue 21: the picture in use on the box keeps its texture when the row shows another folder
+		Assert.True(m.GetTexture("_MainTex") != null);
 	});
 
 	[Fact]
 	public void UsedImagesShowsOnlyPicturesInUse() => Sandbox.Run(() =>
 	{
 		EditScene();
+		Drag(PicA, OnBox());
+		Click();
+		// Issue 21.12: the reset plane's preview, taken off the box again, leaves a.png's use as it was; b.png replaces it
+		Drag(Reset, OnBox(), true);
 		Drag(PicB, OnBox());
 		Click();
 		GUIHost.Click(T("showPictures")); Sandbox.Frames(2);
