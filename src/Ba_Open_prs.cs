@@ -552,7 +552,7 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 				binR.BaseStream.Seek(sectionOffsets[0], SeekOrigin.Begin);
 				binR.ReadString();
 				IFormatter serializer2 = new BinaryFormatter();
-				serializer2.Binder = new SymbolBinder();
+				serializer2.Binder = new Ba_Settings.SettingsBinder(); // only simple values and the program's own types, as in the settings
 				string[] klist = (string[])serializer2.Deserialize(binR.BaseStream);
 				float[][][] pos_linesNew = (float[][][])serializer2.Deserialize(binR.BaseStream);
 				SortedDictionary<string, float[][]> sd = new SortedDictionary<string, float[][]>(new PO_compare1());
@@ -566,20 +566,6 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 			}
 		}
 		yield break;
-	}
-
-	// the symbol section holds a string[] and a float[][][]: any other type aborts the read, as in Ba_Settings
-	sealed class SymbolBinder : SerializationBinder
-	{
-		public override Type BindToType(string assemblyName, string typeName)
-		{
-			Type type = Type.GetType(typeName + ", " + assemblyName), element = type;
-			while (element != null && element.IsArray)
-				element = element.GetElementType();
-			if (element != typeof(string) && element != typeof(float))
-				throw new SerializationException("bin type not allowed: " + typeName);
-			return type;
-		}
 	}
 
 	IEnumerator setBinStream(string filename)

@@ -169,7 +169,7 @@ public class Ba_Settings
     }
 
     // only lets simple values and the program's own types be read back
-    private sealed class SettingsBinder : SerializationBinder
+    internal sealed class SettingsBinder : SerializationBinder
     {
         public override Type BindToType(string assemblyName, string typeName)
         {
