@@ -286,7 +286,8 @@ public class PresenterSymbol : MonoBehaviour
 
     internal void destroy()
     {
-        // Cameras and the screenChanged handler are removed before the meshes are destroyed.
+        // Cameras, their render textures and the screenChanged handler are removed before the
+        // meshes are destroyed.
         if (LoDCams != null) destroyLoD();
         foreach (Component memo in GetComponentsInChildren(typeof(MeshFilter)))
         {
@@ -342,6 +343,7 @@ public class PresenterSymbol : MonoBehaviour
     {
         foreach (GameObject cam in LoDCams)
         {
+            DestroyImmediate(cam.GetComponent<Camera>().targetTexture, true);
             DestroyImmediate(cam, true);
         }
         OptionsMenue.screenChanged -= OptionsMenue_screenChanged;

@@ -143,17 +143,23 @@ public class EditorFileTests
 	{
 		Fixture.Symbol("TBC_keep");
 		Fixture.Symbol("TBC_move");
+		Fixture.Symbol("TBC_gone");
 		// a terrain line keeps positions as they are (no centring), so one line's change moves no other symbol
-		string scene = Fixture.Scene("scenes/Live.prs", Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 5, 5, 0), Fixture.Line("TER_x", 0, 0, 0));
+		string scene = Fixture.Scene("scenes/Live.prs", Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 5, 5, 0), Fixture.Line("TBC_gone", 9, 9, 0), Fixture.Line("TER_x", 0, 0, 0));
 		Dialog("open", "Live", "open"); // a capital letter, which the watch must keep
 		Loaded();
 		MeshFilter keep = GameObject.Find("PO_TBC_keep&7&").GetComponentInChildren<MeshFilter>(), move = GameObject.Find("PO_TBC_move&7&").GetComponentInChildren<MeshFilter>();
+		// impostors, as a symbol of many copies gets them
+		var impostors = GameObject.Find("PO_TBC_gone&7&").GetComponent<PresenterSymbolObject>().getSymbol().getLoDMeshes().Values.Select(m => m.mainTexture).ToList();
 		File.WriteAllLines(scene, new[] { Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 9, 5, 0), Fixture.Line("TER_x", 0, 0, 0) });
 		File.SetLastWriteTime(scene, System.DateTime.Now.AddSeconds(10));
 		Sandbox.FramesUntil(() => !move, 300); // the changed symbol's part is rebuilt
 		Sandbox.Frames(5);
 		Assert.Same(keep, GameObject.Find("PO_TBC_keep&7&").GetComponentInChildren<MeshFilter>()); // the other left as it was
 		Assert.True(CopyAt(Part("PO_TBC_move&7&"), 0, 9, 5));
+		// Issue 23.20: a symbol whose line is gone releases its impostors' render textures
+		Assert.Null(GameObject.Find("PO_TBC_gone&7&"));
+		Assert.True(impostors.Count > 0 && impostors.All(t => t == null));
 	}));
 
 	[Fact]
