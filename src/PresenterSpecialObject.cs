@@ -101,6 +101,9 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 	
 	public override void updateMeshes(float[][] data) {
 		if(billboardMesh != null) {
+			// A sort still running works on the combined mesh and the entries that change here.
+			StopAllCoroutines();
+			isSorting = false;
 
 			if(data == null) {
 
@@ -197,7 +200,7 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 	
 	private void camPosChanged() {
 
-		if(billboardMesh != null && 
+		if(combinedBbMesh != null && 
 		   material_bb.GetTag("RenderType",false) == "Transparent" &&
 		   !isSorting)
 			StartCoroutine(sort());
