@@ -370,9 +370,10 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 
 		// implicitly cast rotation axis values to int 
 		for (int i=0; i<3; i++) {
-			// For negative angles this gives the absolute value of the floor. Example: 135°
-			// becomes 1.5, then 1, then 90°.
-			val[i] = Mathf.Floor(val[i]) * (val[i]<0 ? -1:1);
+			// Rounds to the nearest step, so an angle read back as 269.99998° stays 270°. For
+			// negative angles this gives the absolute value. Example: 100° becomes 1.11, then 1,
+			// then 90°.
+			val[i] = Mathf.Round(val[i]) * (val[i]<0 ? -1:1);
 		}
 
 		return val * 90;

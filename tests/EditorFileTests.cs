@@ -98,6 +98,8 @@ public class EditorFileTests
 		Assert.False(GameObject.Find("Ground").renderer.enabled); // a terrain hides the ground
 		var bb = GameObject.Find("SP_BB_tbtree&7&/_combined").GetComponent<MeshFilter>().sharedMesh;
 		Assert.Equal(32, bb.colors.Length); // two billboards, their vertices as colours
+		// Issue 23.26: a billboard's turn read back just below a multiple of 90 degrees snaps to that multiple
+		Assert.Equal(new Vector3(270, 90, 0), PresenterSpecialObject.roundEuler(new Vector3(269.99998f, 89.99999f, 0)));
 		Assert.Equal(10, GameObject.Find("PO_SP_AREA_tb&7&").transform.localScale.y);
 		Assert.NotNull(GameObject.Find("PO_SP_SIL_tb&7&").GetComponent<PresenterSpecialObject>());
 		Assert.True(Near(GameObject.Find("First Person Controller").transform.position, new Vector3(-1, 1.7f, -2), 0.01f)); // at the first viewpoint
