@@ -245,7 +245,7 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 		
 		int length = iArray.Length;
 
-		optimizeval = Mathf.Min(length, optimizeval);
+		int steps = Mathf.Min(length, optimizeval);
 
 		for (int i = 0; i <length; i++) {
 
@@ -264,9 +264,9 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 			}
 			
 			// Yields about optimizeval times per sort so that reordering a large mesh is spread
-			// over several frames. optimizeval is clamped to the entry count first so the divisor
-			// length/optimizeval is at least 1.
-			if(i%(length/optimizeval) == 0) {
+			// over several frames. steps is optimizeval clamped to this sort's entry count, so the
+			// divisor length/steps is at least 1.
+			if(i%(length/steps) == 0) {
 				yield return 0;
 			}
 		}
