@@ -298,7 +298,7 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 			
 	        // Far entries sort before near ones, so transparent billboards are drawn back to
 	        // front.
-	        return (int) Mathf.Sign(distArray[y[0]] - distArray[x[0]]);
+	        return distArray[y[0]].CompareTo(distArray[x[0]]);
 	    }
 		
 	}
