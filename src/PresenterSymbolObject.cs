@@ -193,7 +193,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 // mesh, and its UVs are set only from the first copy that has that scale.
                 if (!sc.scaleToMesh.ContainsKey(scaleVecs[j]))
                 {
-                    Mesh mesh = this.getScaledMesh(sc.refMesh, scaleVecs[j] != Vector3.one, scaleVecs[j]);
+                    Mesh mesh = this.getScaledMesh(sc.refMesh, true, scaleVecs[j]);
                     
                     if (!sc.isShadow)
                     {
