@@ -661,7 +661,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
             {
                 // 128 marks meshes whose uv must stay as it is. Only uv2 is rewritten, see the
                 // check at the end of the method.
-                uvType = 128;
+                uvType |= 128;
             }
 
             if (mesh.name.Contains(uvt.ToString()))
