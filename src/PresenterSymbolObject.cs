@@ -833,8 +833,8 @@ public class PresenterSymbolObject : APresenterSymbolObject
             manipUV2[i] = tmpUv + uvOffset[axis];
         }
 
-        // Meshes marked 128 keep their original uv.
-        if (!logoUVType.Equals(128))
+        // Meshes marked 128, with or without other tags, keep their original uv.
+        if ((logoUVType & 128) == 0)
         {
             mesh.uv = manipUVs;
         }
