@@ -313,6 +313,8 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 }
             }            
         }
+        // The LOD and ray meshes combined below belong to no geometry part.
+        _currGeom = null;
 
         ps.setScaleAndCollider();
 
@@ -520,7 +522,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
             combineInstance.transform = transforms[i] * offset;
 
-            if (_currGeom.isBillboard)
+            if (_currGeom != null && _currGeom.isBillboard)
             {
                 // Billboards drop rotation and scale and keep only the position, turned by 270
                 // degrees about X.
