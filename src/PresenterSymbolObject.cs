@@ -102,8 +102,10 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 }
                
             }
-            // Clearing the dictionary stops Update from drawing the far LOD copies.
+            // Clearing the dictionary stops Update from drawing the far LOD copies, and clearing
+            // the list stops a silhouette from turning the combined meshes destroyed above.
             meshMatDic.Clear();
+            MeshList.Clear();
            
         }
         else
