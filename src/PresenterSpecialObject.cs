@@ -101,6 +101,9 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 	
 	public override void updateMeshes(float[][] data) {
 		if(billboardMesh != null) {
+			// A sort still running works on the combined mesh and the entries that change here.
+			StopAllCoroutines();
+			isSorting = false;
 
 			if(data == null) {
 
@@ -197,7 +200,7 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 	
 	private void camPosChanged() {
 
-		if(billboardMesh != null && 
+		if(combinedBbMesh != null && 
 		   material_bb.GetTag("RenderType",false) == "Transparent" &&
 		   !isSorting)
 			StartCoroutine(sort());
@@ -242,7 +245,7 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 		
 		int length = iArray.Length;
 
-		optimizeval = Mathf.Min(length, optimizeval);
+		int steps = Mathf.Min(length, optimizeval);
 
 		for (int i = 0; i <length; i++) {
 
@@ -261,9 +264,9 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 			}
 			
 			// Yields about optimizeval times per sort so that reordering a large mesh is spread
-			// over several frames. optimizeval is clamped to the entry count first so the divisor
-			// length/optimizeval is at least 1.
-			if(i%(length/optimizeval) == 0) {
+			// over several frames. steps is optimizeval clamped to this sort's entry count, so the
+			// divisor length/steps is at least 1.
+			if(i%(length/steps) == 0) {
 				yield return 0;
 			}
 		}
@@ -295,7 +298,7 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 			
 	        // Far entries sort before near ones, so transparent billboards are drawn back to
 	        // front.
-	        return (int) Mathf.Sign(distArray[y[0]] - distArray[x[0]]);
+	        return distArray[y[0]].CompareTo(distArray[x[0]]);
 	    }
 		
 	}
@@ -367,9 +370,10 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 
 		// implicitly cast rotation axis values to int 
 		for (int i=0; i<3; i++) {
-			// For negative angles this gives the absolute value of the floor. Example: 135°
-			// becomes 1.5, then 1, then 90°.
-			val[i] = Mathf.Floor(val[i]) * (val[i]<0 ? -1:1);
+			// Rounds to the nearest step, so an angle read back as 269.99998° stays 270°. For
+			// negative angles this gives the absolute value. Example: 100° becomes 1.11, then 1,
+			// then 90°.
+			val[i] = Mathf.Round(val[i]) * (val[i]<0 ? -1:1);
 		}
 
 		return val * 90;

@@ -102,8 +102,10 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 }
                
             }
-            // Clearing the dictionary stops Update from drawing the far LOD copies.
+            // Clearing the dictionary stops Update from drawing the far LOD copies, and clearing
+            // the list stops a silhouette from turning the combined meshes destroyed above.
             meshMatDic.Clear();
+            MeshList.Clear();
            
         }
         else
@@ -193,7 +195,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 // mesh, and its UVs are set only from the first copy that has that scale.
                 if (!sc.scaleToMesh.ContainsKey(scaleVecs[j]))
                 {
-                    Mesh mesh = this.getScaledMesh(sc.refMesh, scaleVecs[j] != Vector3.one, scaleVecs[j]);
+                    Mesh mesh = this.getScaledMesh(sc.refMesh, true, scaleVecs[j]);
                     
                     if (!sc.isShadow)
                     {
@@ -313,6 +315,8 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 }
             }            
         }
+        // The LOD and ray meshes combined below belong to no geometry part.
+        _currGeom = null;
 
         ps.setScaleAndCollider();
 
@@ -520,7 +524,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
             combineInstance.transform = transforms[i] * offset;
 
-            if (_currGeom.isBillboard)
+            if (_currGeom != null && _currGeom.isBillboard)
             {
                 // Billboards drop rotation and scale and keep only the position, turned by 270
                 // degrees about X.
@@ -661,7 +665,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
             {
                 // 128 marks meshes whose uv must stay as it is. Only uv2 is rewritten, see the
                 // check at the end of the method.
-                uvType = 128;
+                uvType |= 128;
             }
 
             if (mesh.name.Contains(uvt.ToString()))
@@ -833,8 +837,8 @@ public class PresenterSymbolObject : APresenterSymbolObject
             manipUV2[i] = tmpUv + uvOffset[axis];
         }
 
-        // Meshes marked 128 keep their original uv.
-        if (!logoUVType.Equals(128))
+        // Meshes marked 128, with or without other tags, keep their original uv.
+        if ((logoUVType & 128) == 0)
         {
             mesh.uv = manipUVs;
         }

@@ -98,6 +98,8 @@ public class EditorFileTests
 		Assert.False(GameObject.Find("Ground").renderer.enabled); // a terrain hides the ground
 		var bb = GameObject.Find("SP_BB_tbtree&7&/_combined").GetComponent<MeshFilter>().sharedMesh;
 		Assert.Equal(32, bb.colors.Length); // two billboards, their vertices as colours
+		// Issue 23.26: a billboard's turn read back just below a multiple of 90 degrees snaps to that multiple
+		Assert.Equal(new Vector3(270, 90, 0), PresenterSpecialObject.roundEuler(new Vector3(269.99998f, 89.99999f, 0)));
 		Assert.Equal(10, GameObject.Find("PO_SP_AREA_tb&7&").transform.localScale.y);
 		Assert.NotNull(GameObject.Find("PO_SP_SIL_tb&7&").GetComponent<PresenterSpecialObject>());
 		Assert.True(Near(GameObject.Find("First Person Controller").transform.position, new Vector3(-1, 1.7f, -2), 0.01f)); // at the first viewpoint
@@ -143,17 +145,23 @@ public class EditorFileTests
 	{
 		Fixture.Symbol("TBC_keep");
 		Fixture.Symbol("TBC_move");
+		Fixture.Symbol("TBC_gone");
 		// a terrain line keeps positions as they are (no centring), so one line's change moves no other symbol
-		string scene = Fixture.Scene("scenes/Live.prs", Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 5, 5, 0), Fixture.Line("TER_x", 0, 0, 0));
+		string scene = Fixture.Scene("scenes/Live.prs", Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 5, 5, 0), Fixture.Line("TBC_gone", 9, 9, 0), Fixture.Line("TER_x", 0, 0, 0));
 		Dialog("open", "Live", "open"); // a capital letter, which the watch must keep
 		Loaded();
 		MeshFilter keep = GameObject.Find("PO_TBC_keep&7&").GetComponentInChildren<MeshFilter>(), move = GameObject.Find("PO_TBC_move&7&").GetComponentInChildren<MeshFilter>();
+		// impostors, as a symbol of many copies gets them
+		var impostors = GameObject.Find("PO_TBC_gone&7&").GetComponent<PresenterSymbolObject>().getSymbol().getLoDMeshes().Values.Select(m => m.mainTexture).ToList();
 		File.WriteAllLines(scene, new[] { Fixture.Line("TBC_keep", 1, 1, 0), Fixture.Line("TBC_move", 9, 5, 0), Fixture.Line("TER_x", 0, 0, 0) });
 		File.SetLastWriteTime(scene, System.DateTime.Now.AddSeconds(10));
 		Sandbox.FramesUntil(() => !move, 300); // the changed symbol's part is rebuilt
 		Sandbox.Frames(5);
 		Assert.Same(keep, GameObject.Find("PO_TBC_keep&7&").GetComponentInChildren<MeshFilter>()); // the other left as it was
 		Assert.True(CopyAt(Part("PO_TBC_move&7&"), 0, 9, 5));
+		// Issue 23.20: a symbol whose line is gone releases its impostors' render textures
+		Assert.Null(GameObject.Find("PO_TBC_gone&7&"));
+		Assert.True(impostors.Count > 0 && impostors.All(t => t == null));
 	}));
 
 	[Fact]
