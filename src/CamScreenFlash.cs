@@ -21,6 +21,11 @@ public class CamScreenFlash : ImageEffectBase
 		material.SetTexture("_bgrTex", backgroundTex);
 	}
 	
+	void OnDestroy()
+	{
+		Destroy(rTex);
+	}
+	
 	#region flash
 	
 	public void flash()
@@ -89,7 +94,8 @@ public class CamScreenFlash : ImageEffectBase
 			inWork = true;
 		
 		}
-		
+		// The camera image itself goes on unchanged; the frozen copy is drawn over it in OnGUI.
+		Graphics.Blit(source,destination);
 
 	}
 
