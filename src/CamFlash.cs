@@ -20,6 +20,11 @@ public class CamFlash : MonoBehaviour
 		mat.mainTexture = texture;
 	}
 	
+	void OnDestroy()
+	{
+		Destroy(mat);
+	}
+	
 	#region flash
 	
 	public void flash()
