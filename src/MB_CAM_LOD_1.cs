@@ -103,9 +103,10 @@ public class MB_CAM_LOD_1 : MonoBehaviour
 	      cam.cullingMask = cullingMask ;
 	    }
 
-		// Starts 2 units before the main far plane, so the two ranges overlap and leave no gap.
+		// Starts 2 units before the main far plane, so the two ranges overlap and leave no gap; it ends
+		// at 650, or at the main far plane once that lies beyond.
 		shaderCamera.camera.nearClipPlane = camera.farClipPlane - 2;		
-		shaderCamera.camera.farClipPlane = 650f;
+		shaderCamera.camera.farClipPlane = Mathf.Max(650f, camera.farClipPlane);
 		
 	    // Render Shader substituted camera
 	    shaderCamera.camera.Render();

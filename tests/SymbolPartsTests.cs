@@ -93,7 +93,9 @@ public class SymbolPartsTests
 		Assert.True(cam.farClipPlane > far);
 		var lod = GameObject.Find("LOD Camera").camera;
 		Assert.Equal(cam.farClipPlane - 2, lod.nearClipPlane);
-		Assert.Equal(650f, lod.farClipPlane);
+		// Issue 22.6: past 650 the LOD camera ends at the main far plane, behind where it begins
+		Assert.True(cam.farClipPlane > 650);
+		Assert.Equal(cam.farClipPlane, lod.farClipPlane);
 		far = cam.farClipPlane;
 		Sandbox.Frames(3);
 		Assert.Equal(far, cam.farClipPlane);
