@@ -53,7 +53,7 @@ public class CamImage : MonoBehaviour
 	public float Scale
 	{
 		get{ return scale;}
-		set{ scale = value;setOverlayImgScale(value);}
+		set{ scale = value;setOverlayImgScale(value);offset = Offset * scale;setDirection();}
 	}
 
 	void Awake ()

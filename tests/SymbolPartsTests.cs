@@ -79,6 +79,10 @@ public class SymbolPartsTests
 		ci.ready = true;
 		Sandbox.Frames(3);
 		Assert.Contains("DrawTexture \"logo\" (844, 678, 200, 100)", GUIHost.Controls);
+		// Issue 22.22: a new scale places the image anew, its offset scaled with it
+		ci.Scale = 1;
+		Engine.Frame();
+		Assert.Contains("DrawTexture \"logo\" (934, 723, 100, 50)", GUIHost.Controls);
 	});
 
 	[Fact]
