@@ -300,9 +300,9 @@ public class FPSWalker : MonoBehaviour, INavigation
 		Vector3 step =  (camObj.TransformDirection(dir.normalized*-3)) + t.position;
 		
 		
-		// Layout is x, y, z, yaw, camera-parent pitch, camera local z. The current yaw, pitch and
+		// Layout is x, y, z, yaw, pitch (as rotationY), camera local z. The current yaw, pitch and
 		// zoom are kept.
-		float[] vp = new float[]{step.x, step.y+1, step.z,transform.localEulerAngles.y,mainCam.transform.parent.localEulerAngles.x,mainCam.transform.localPosition.z};
+		float[] vp = new float[]{step.x, step.y+1, step.z,transform.localEulerAngles.y,rotationY,mainCam.transform.localPosition.z};
 		StartCoroutine(setViewpoint(vp,animated));
 	}
 

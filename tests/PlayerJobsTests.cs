@@ -128,6 +128,14 @@ public class PlayerJobsTests
 				Sandbox.Frames(2);
 				Assert.Equal(Yaws[i % 3], w.transform.eulerAngles.y, 1);
 			}
+			// Issue 22.23: going to an object at once keeps the pitch, 15 degrees up (the camera parent's euler x is 345)
+			Input.PressMouse(0); Sandbox.Frames(1);
+			Input.MoveMouse(0, 50); Sandbox.Frames(1);
+			Input.ReleaseMouse(0); Sandbox.Frames(1);
+			Assert.Equal(15, w.rotationY, 2);
+			w.setViewpointTo(GameObject.Find("PO_tap_box&7&").transform, false);
+			Sandbox.Frames(3);
+			Assert.Equal(15, w.rotationY, 2);
 		});
 	}
 
