@@ -204,10 +204,11 @@ public class FPSWalker : MonoBehaviour, INavigation
 				moveDirection = transform.TransformDirection(transVec);
 				moveDirection*=	projectSpeed;
 				
+				// Up and down at 2 units a second (Shift: 6); Move below applies the frame time.
 				if(Input.GetKey(KeyCode.PageUp))
-					moveDirection.y = 100f * Mathf.Min(Time.deltaTime, 0.25f) * speedMultiplicator;
+					moveDirection.y = 2f * speedMultiplicator;
 	 			else if(Input.GetKey(KeyCode.PageDown))
-					moveDirection.y = -100f * Mathf.Min(Time.deltaTime, 0.25f) * speedMultiplicator;
+					moveDirection.y = -2f * speedMultiplicator;
 				
 				controller.Move(moveDirection * Time.deltaTime );
 				mainCam.transform.parent.localRotation= yQuaternion;	//muss immer hier gesetzt werden
