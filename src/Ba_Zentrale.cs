@@ -546,9 +546,11 @@ public class Ba_Zentrale : MonoBehaviour
 	private System.Collections.IEnumerator co_ScreenshotAllViews(string p)
 	{
 		FPSWalker fps = (FPSWalker)navigationBehaviour;
+		float far = fps.getCamera().farClipPlane;
+		bool lod = fps.getCamera().GetComponent<MB_CAM_LOD_1>().enabled;
 		
 		fps.getCamera().GetComponent<MB_CAM_LOD_1>().enabled = false;
-		// The far plane is cut to 10 for these shots and is not restored afterwards.
+		// The far plane is cut to 10 for these shots; it and the LOD script are set back afterwards.
 		fps.getCamera().farClipPlane = 10;
 		
 		fps.setFirstViewPoint();
@@ -563,7 +565,8 @@ public class Ba_Zentrale : MonoBehaviour
 			yield return 0;
 		}
 		
-		fps.getCamera().GetComponent<MB_CAM_LOD_1>().enabled = true;
+		fps.getCamera().GetComponent<MB_CAM_LOD_1>().enabled = lod;
+		fps.getCamera().farClipPlane = far;
 		
 	}
 	

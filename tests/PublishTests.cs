@@ -109,6 +109,10 @@ public class PublishTests
 	public void ScreenshotWritesPngsAndOpensThem(KeyCode key, int views) => Sandbox.Run(new object[] { key, views }, a =>
 	{
 		string id = Begin();
+		// Issue 22.17: the shots leave the LOD script (off at performance 2) and the far plane as they were
+		Ba_Zentrale.setPerformance(2);
+		Sandbox.Frames(1);
+		float far = FPSWalker.mainCam.farClipPlane;
 		Input.PressKey((KeyCode)a[0]);
 		Publish("screenshot", "shot" + id, "open");
 		Input.ReleaseKey((KeyCode)a[0]);
@@ -121,6 +125,9 @@ public class PublishTests
 			Assert.Equal(new[] { Screen.width, Screen.height }, Size(f));
 			Assert.Equal((int)a[1] == 0, Logged("OpenURL " + f));
 		});
+		Sandbox.Frames(30); // the shots from all viewpoints end after a last wait
+		Assert.Equal(far, FPSWalker.mainCam.farClipPlane);
+		Assert.False(FPSWalker.mainCam.GetComponent<MB_CAM_LOD_1>().enabled);
 	});
 
 	// Issue 10.7: only the file name is cleaned, so a folder whose name holds a space or an umlaut is found.
