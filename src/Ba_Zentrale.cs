@@ -612,6 +612,7 @@ public class Ba_Zentrale : MonoBehaviour
 		yield return 0;
 		
 	    byte[] bytes = tex2.EncodeToPNG();
+		DestroyObject(tex2);
 		File.WriteAllBytes(p, bytes);
 		
 		RenderTexture.active = null;
