@@ -333,10 +333,14 @@ public class PresEditmode : MonoBehaviour {
             if (apso.isRayCollision)
             {
                 // setSymbolToId can clear the hit's collider; the ray then continues past this
-                // point for another part.
+                // point for another part, and what it meets there, or nothing, is the target.
                 lastRayCollID = apso.setSymbolToId(ref dropHit, ray);
                 if (dropHit.collider == null)
+                {
+                    apso = null;
                     castSymbol(new Ray(p + ray.direction.normalized * .0001f, ray.direction), ++shotCount);
+                    return;
+                }
                 else
                     apso = dropHit.collider.GetComponent<PresenterObject_Geometry>();
             }
