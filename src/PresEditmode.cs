@@ -476,7 +476,7 @@ public class PresEditmode : MonoBehaviour {
                     // with k picking the end colour.
                     float k = (float)Math.Round(u);
                     if (row == 2)
-                        cBOTTOF = Color.Lerp((Color)c, b[(int)k], u * 2f - k);
+                        cBOTTOF = Color.Lerp((Color)c, b[(int)k], Mathf.Abs(u * 2f - 1f));
                 }
                 else
                 {
