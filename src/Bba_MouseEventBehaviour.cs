@@ -111,14 +111,14 @@ public class Bba_MouseEventBehaviour : MonoBehaviour
 	}
 	private void OnMouseUp()
 	{		
-		// isDown is never cleared, so after the first press every release over the object fires
-		// clicked.
-		if (isDown && clicked != null) 
+		// Only a release over the object after a press on it is a click.
+		if (isDown && isInside && clicked != null) 
 		{
 		    clicked(anobject, new System.EventArgs());
 		}
+		isDown = false;
 		// DblClick is read on every release, even with no listener, to keep the timer right.
-		if (DblClick && dblClicked != null) 
+		if (DblClick && isInside && dblClicked != null) 
 		{
 		    dblClicked(anobject, new System.EventArgs());
 		}
