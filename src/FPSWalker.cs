@@ -204,10 +204,11 @@ public class FPSWalker : MonoBehaviour, INavigation
 				moveDirection = transform.TransformDirection(transVec);
 				moveDirection*=	projectSpeed;
 				
+				// Up and down at 2 units a second (Shift: 6); Move below applies the frame time.
 				if(Input.GetKey(KeyCode.PageUp))
-					moveDirection.y = 100f * Mathf.Min(Time.deltaTime, 0.25f) * speedMultiplicator;
+					moveDirection.y = 2f * speedMultiplicator;
 	 			else if(Input.GetKey(KeyCode.PageDown))
-					moveDirection.y = -100f * Mathf.Min(Time.deltaTime, 0.25f) * speedMultiplicator;
+					moveDirection.y = -2f * speedMultiplicator;
 				
 				controller.Move(moveDirection * Time.deltaTime );
 				mainCam.transform.parent.localRotation= yQuaternion;	//muss immer hier gesetzt werden
@@ -300,9 +301,9 @@ public class FPSWalker : MonoBehaviour, INavigation
 		Vector3 step =  (camObj.TransformDirection(dir.normalized*-3)) + t.position;
 		
 		
-		// Layout is x, y, z, yaw, camera-parent pitch, camera local z. The current yaw, pitch and
+		// Layout is x, y, z, yaw, pitch (as rotationY), camera local z. The current yaw, pitch and
 		// zoom are kept.
-		float[] vp = new float[]{step.x, step.y+1, step.z,transform.localEulerAngles.y,mainCam.transform.parent.localEulerAngles.x,mainCam.transform.localPosition.z};
+		float[] vp = new float[]{step.x, step.y+1, step.z,transform.localEulerAngles.y,rotationY,mainCam.transform.localPosition.z};
 		StartCoroutine(setViewpoint(vp,animated));
 	}
 

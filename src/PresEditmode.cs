@@ -333,10 +333,14 @@ public class PresEditmode : MonoBehaviour {
             if (apso.isRayCollision)
             {
                 // setSymbolToId can clear the hit's collider; the ray then continues past this
-                // point for another part.
+                // point for another part, and what it meets there, or nothing, is the target.
                 lastRayCollID = apso.setSymbolToId(ref dropHit, ray);
                 if (dropHit.collider == null)
+                {
+                    apso = null;
                     castSymbol(new Ray(p + ray.direction.normalized * .0001f, ray.direction), ++shotCount);
+                    return;
+                }
                 else
                     apso = dropHit.collider.GetComponent<PresenterObject_Geometry>();
             }
@@ -472,7 +476,7 @@ public class PresEditmode : MonoBehaviour {
                     // with k picking the end colour.
                     float k = (float)Math.Round(u);
                     if (row == 2)
-                        cBOTTOF = Color.Lerp((Color)c, b[(int)k], u * 2f - k);
+                        cBOTTOF = Color.Lerp((Color)c, b[(int)k], Mathf.Abs(u * 2f - 1f));
                 }
                 else
                 {

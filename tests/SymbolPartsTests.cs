@@ -79,6 +79,10 @@ public class SymbolPartsTests
 		ci.ready = true;
 		Sandbox.Frames(3);
 		Assert.Contains("DrawTexture \"logo\" (844, 678, 200, 100)", GUIHost.Controls);
+		// Issue 22.22: a new scale places the image anew, its offset scaled with it
+		ci.Scale = 1;
+		Engine.Frame();
+		Assert.Contains("DrawTexture \"logo\" (934, 723, 100, 50)", GUIHost.Controls);
 	});
 
 	[Fact]
@@ -93,7 +97,9 @@ public class SymbolPartsTests
 		Assert.True(cam.farClipPlane > far);
 		var lod = GameObject.Find("LOD Camera").camera;
 		Assert.Equal(cam.farClipPlane - 2, lod.nearClipPlane);
-		Assert.Equal(650f, lod.farClipPlane);
+		// Issue 22.6: past 650 the LOD camera ends at the main far plane, behind where it begins
+		Assert.True(cam.farClipPlane > 650);
+		Assert.Equal(cam.farClipPlane, lod.farClipPlane);
 		far = cam.farClipPlane;
 		Sandbox.Frames(3);
 		Assert.Equal(far, cam.farClipPlane);
