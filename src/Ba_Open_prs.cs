@@ -89,8 +89,8 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 		{
 			if (s.Length > 2)
 			{
-				string fourChr = s.Substring(0, 2);
-				switch (fourChr)
+				string prefix = s.Substring(0, 2);
+				switch (prefix)
 				{
 				case "SC":
 					s = "0" + s;
@@ -294,7 +294,7 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 				}
 				else
 				{
-					(dict[key] as ArrayList).Add(items);
+					dict[key].Add(items);
 				}
 				if (bbox.Equals(default(Bounds)))
 				{
@@ -524,7 +524,7 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 		{
 			return -1f;
 		}
-		string videos = binR.ReadString().Split(':')[1];
+		string versionText = binR.ReadString().Split(':')[1];
 		binR.ReadString();
 		int sections = binR.ReadInt32();
 		sectionOffsets = new long[sections];
@@ -533,7 +533,7 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 			sectionOffsets[i] = binR.ReadInt64();
 		}
 		float version = -1f;
-		float.TryParse(videos, out version);
+		float.TryParse(versionText, out version);
 		return version;
 	}
 	
@@ -551,10 +551,10 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 			{
 				binR.BaseStream.Seek(sectionOffsets[0], SeekOrigin.Begin);
 				binR.ReadString();
-				IFormatter serializer2 = new BinaryFormatter();
-				serializer2.Binder = new Ba_Settings.SettingsBinder(); // only simple values and the program's own types, as in the settings
-				string[] klist = (string[])serializer2.Deserialize(binR.BaseStream);
-				float[][][] pos_linesNew = (float[][][])serializer2.Deserialize(binR.BaseStream);
+				IFormatter formatter = new BinaryFormatter();
+				formatter.Binder = new Ba_Settings.SettingsBinder(); // only simple values and the program's own types, as in the settings
+				string[] klist = (string[])formatter.Deserialize(binR.BaseStream);
+				float[][][] pos_linesNew = (float[][][])formatter.Deserialize(binR.BaseStream);
 				SortedDictionary<string, float[][]> sd = new SortedDictionary<string, float[][]>(new PO_compare1());
 				for (int i = 0; i < klist.Length; i++)
 				{
@@ -615,7 +615,7 @@ public class Ba_Open_prs : MonoBehaviour, IOpenFile
 		binR.BaseStream.Seek(sectionOffsets[1], SeekOrigin.Begin);
 		binR.ReadString();
 		int targetCount = binR.ReadInt32();
-		for (int i2 = 0; i2 < targetCount; i2++)
+		for (int i = 0; i < targetCount; i++)
 		{
 			string matHash = binR.ReadString().ToLower();
 			if (!(matHash == "not_changed"))
