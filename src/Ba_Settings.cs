@@ -14,16 +14,16 @@ public class Ba_Settings
 {
     public object[][] settingsTable;
     private String filename;	
-	protected int bu;
+	protected int version;
 
     public Ba_Settings() { }
 
-    public Ba_Settings(string filename, int Version)
+    public Ba_Settings(string filename, int version)
     {
         // Used as given here, while saveAs builds the path. A failed load is only logged, leaving
         // settingsTable null.
         this.filename = filename;
-		bu = Version;
+		this.version = version;
         Load();
     }
 
@@ -44,15 +44,15 @@ public class Ba_Settings
 	protected object[] getObjectsToSerialize()
     {
         // This order sets both write and read order: version first.
-        object[] o ={ bu, getSettings() };
+        object[] o ={ version, getSettings() };
 		return o;
     }
 
     protected void setObjects(object[] o)
     {
         // A differing version drops the read data; current settings stay.
-        int bu = (int)o[0];
-        if (bu != this.bu)
+        int version = (int)o[0];
+        if (version != this.version)
         {
             return;
         }
