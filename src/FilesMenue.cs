@@ -119,10 +119,10 @@ public class FilesMenue : MenueWindow_abstract
 	//external events:
 	public event EventHandler<MsgArgs1> OK
 	{
-		add { cf += value; }
-		remove { cf -= value; }
+		add { okHandlers += value; }
+		remove { okHandlers -= value; }
 	}
-	private EventHandler<MsgArgs1> cf;
+	private EventHandler<MsgArgs1> okHandlers;
 
 	internal bool toggle;
 	internal int mode;
@@ -179,8 +179,8 @@ public class FilesMenue : MenueWindow_abstract
 	internal override void close ()
 	{
 		filebrowser.SelectionChanged -= HandleFilebrowserSelectionChanged;
-		if (cf != null)
-			cf (this, null);		
+		if (okHandlers != null)
+			okHandlers (this, null);		
 		
 		base.close ();	
 	}
@@ -267,8 +267,8 @@ public class FilesMenue : MenueWindow_abstract
 				leo = new GUIContent(Ba_TextFromCSV.getMsgText("usedImages") , dirTexture_special);
 				if(GUILayout.Button(leo, dirStyle))
 				{
-					if(cf != null)
-						cf(this, new MsgArgs1(mode,"_show_used_images","",false));
+					if(okHandlers != null)
+						okHandlers(this, new MsgArgs1(mode,"_show_used_images","",false));
 					// The used-images request returns through OK and then closes the dialog, which
 					// fires OK once more with null args.
 					close();	
@@ -378,8 +378,8 @@ public class FilesMenue : MenueWindow_abstract
 		
 		settings.Save();	
 		
-		if (cf != null)
-			cf (this, new MsgArgs1(mode,path,stringToEdit + ext,toggle));
+		if (okHandlers != null)
+			okHandlers (this, new MsgArgs1(mode,path,stringToEdit + ext,toggle));
 	
 		close ();
 	}

@@ -15,7 +15,7 @@ public abstract class MenueWindow_abstract : MonoBehaviour {
     /// <summary>
     /// The delegate is static, so every menu window shares one list of MouseOverMenue subscribers.
     /// </summary>
-    private static System.EventHandler<Utils.MsgArgs1> cb;
+    private static System.EventHandler<Utils.MsgArgs1> mouseOverMenueHandlers;
 
     internal virtual void Start()
     {
@@ -40,11 +40,11 @@ public abstract class MenueWindow_abstract : MonoBehaviour {
     {
         add
         {
-            cb += value;
+            mouseOverMenueHandlers += value;
         }
         remove
         {
-            cb -= value;
+            mouseOverMenueHandlers -= value;
         }
     }
 
@@ -75,9 +75,9 @@ public abstract class MenueWindow_abstract : MonoBehaviour {
         if (mouseOver != winRect.Contains(mp))
         {
             mouseOver = winRect.Contains(mp);
-            if (cb != null)
+            if (mouseOverMenueHandlers != null)
             {
-                cb.Invoke(this, new Utils.MsgArgs1(mouseOver));
+                mouseOverMenueHandlers.Invoke(this, new Utils.MsgArgs1(mouseOver));
             }
         }
     }
@@ -122,9 +122,9 @@ public abstract class MenueWindow_abstract : MonoBehaviour {
     internal virtual void close() {
         // Closing reports that the pointer has left, so listeners do not stay in the hover state
         // after the window is hidden.
-        if (cb != null)
+        if (mouseOverMenueHandlers != null)
         {
-            cb.Invoke(this, new Utils.MsgArgs1(false));
+            mouseOverMenueHandlers.Invoke(this, new Utils.MsgArgs1(false));
         }
         show = false;
         if (closed != null)

@@ -12,13 +12,13 @@ public class PlayerMenue : MonoBehaviour, IMenue
 
   private bool invisible = false;
   private void Awake() { zentrale = Ba_Zentrale.getInstance(); }
-  private event EventHandler<MsgArgs1> ck;
+  private event EventHandler<MsgArgs1> menueSelectionHandlers;
   public event EventHandler<MsgArgs1> MenueSelectionEvt
   {
-    add { ck += value; }
-    remove { ck -= value; }
+    add { menueSelectionHandlers += value; }
+    remove { menueSelectionHandlers -= value; }
   }
-  private void HandleFmOK(object sender, MsgArgs1 e) { if (ck != null && e != null) ck(sender, e); }
+  private void HandleFmOK(object sender, MsgArgs1 e) { if (menueSelectionHandlers != null && e != null) menueSelectionHandlers(sender, e); }
 
   /// <summary>
   /// The skin is set before the visibility check, so it is applied even while the menu is hidden.
