@@ -266,11 +266,11 @@ public class EditorMenue : MonoBehaviour, IMenue {
 			GUILayout.BeginArea(new Rect(Screen.width-200,0,300,40f));
 			GUILayout.BeginHorizontal();
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("Night/Day"))) {
-				args1.ret = new object[]{12,"night/day","", false};	// Reihenfolge und Inhalt nicht verändern!!
+				args1.ret = new object[]{Functioncall.DAY_NIGHT,"night/day","", false};	// Reihenfolge und Inhalt nicht verändern!!
 				db.activeButton = -1;
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("viewpoints"))) {
-				args1.ret = new object[]{10, "viewpoints", "", false};
+				args1.ret = new object[]{Functioncall.NEXT, "viewpoints", "", false};
 			}
 			GUILayout.EndHorizontal();
 			GUILayout.EndArea();
@@ -280,17 +280,17 @@ public class EditorMenue : MonoBehaviour, IMenue {
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("editmode"))) {
 				editMode = !editMode;
 				db.activeButton = -1;
-				args1.ret = new object[]{11, "editmode", "", editMode};	// Reihenfolge und Inhalt nicht verändern!!
+				args1.ret = new object[]{Functioncall.EDIT, "editmode", "", editMode};	// Reihenfolge und Inhalt nicht verändern!!
 				subMenueIndex = -1;
 				// The first click only, per component, also loads the default silently.
 				if (buttonClick < 0) {
-					fm.run(true, 8, "_silentMode_");				// Default öffnen
+					fm.run(true, Functioncall.IMAGE_EDITCODE, "_silentMode_");				// Default öffnen
 					buttonClick = 1;
 				}
 			}
 			if (editMode) {
 				if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("showPictures"))) {
-					fm.run (true, 8, Ba_TextFromCSV.getMsgText ("loadPictures"));
+					fm.run (true, Functioncall.IMAGE_EDITCODE, Ba_TextFromCSV.getMsgText ("loadPictures"));
 				}
 				GUILayout.Space(20);
 				if (status != "") {
@@ -316,20 +316,20 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		case 0:
 			GUILayout.BeginVertical();
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("open"))) {
-				fm.run(true, 0, "open");
+				fm.run(true, Functioncall.OPEN, "open");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("save"))) {
 				Ba_Save_scene.save();
 				subMenueIndex  = -1;
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("saveAs"))) {
-				fm.run(true, 1, "save");
+				fm.run(true, Functioncall.SAVE_AS, "save");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("importStyle"))) {
-				fm.run(true, 4, "importStyle");
+				fm.run(true, Functioncall.UPDATE_SYMBOLS, "importStyle");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("exportStyle"))) {
-				fm.run(true, 5, "exportStyle");
+				fm.run(true, Functioncall.SAVE_BIN, "exportStyle");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("publish"))) {
 				subMenueIndex = 1;
@@ -338,16 +338,16 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		case 1:
 			GUILayout.BeginVertical();
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("player"))) {
-				fm.run(true, 2, "player");
+				fm.run(true, Functioncall.PLAYERLIB, "player");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("macplayer"))) {
-				fm.run(true, 7, "macplayer");
+				fm.run(true, Functioncall.PLAYERLIB_OSX, "macplayer");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("screenshot"))) {
-				fm.run(true, 3, "screenshot");
+				fm.run(true, Functioncall.IMAGE, "screenshot");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("pano"))) {
-				fm.run(true, 6, "pano");
+				fm.run(true, Functioncall.PANO, "pano");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("back"))) {
 				subMenueIndex = 0;
@@ -357,7 +357,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		case 2:											// Menu im Textmodus
 			GUILayout.BeginVertical();
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("open"))) {
-				fm.run(true, 0, "open");
+				fm.run(true, Functioncall.OPEN, "open");
 			}
 			break;
 		case 10:

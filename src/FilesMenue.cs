@@ -6,6 +6,7 @@ using UnityEngine;
 
 
 using Utils;
+using Enums;
 
 
 /// <summary>
@@ -89,8 +90,8 @@ public class FilesMenue : MenueWindow_abstract
 			ArrayList ret = new ArrayList();
 			foreach(string f in recentlyOpenFiles)
 			{
-				if( (mode == 0 && File.Exists(f)) 
-						|| (mode != 0 && Directory.Exists(f)) )
+				if( (mode == Functioncall.OPEN && File.Exists(f)) 
+						|| (mode != Functioncall.OPEN && Directory.Exists(f)) )
 					ret.Add(f);
 				if(ret.Count > 5)
 					break;
@@ -228,7 +229,7 @@ public class FilesMenue : MenueWindow_abstract
 
 		GUILayout.BeginVertical ();
 
-			if((mode == 0 || mode ==8)  )
+			if((mode == Functioncall.OPEN || mode ==Functioncall.IMAGE_EDITCODE)  )
 			{
 
 				showRecOF =  GUILayout.Toggle (showRecOF ,Ba_TextFromCSV.getMsgText("recentlyFiles") , skin.textField );
@@ -237,9 +238,9 @@ public class FilesMenue : MenueWindow_abstract
 					ArrayList recentlyOpenFiles = settings.getRecentlyOpenFiles(mode);
 					foreach(string recentlyOpenFile in recentlyOpenFiles)
 					{
-						GUIContent recGui = new GUIContent(Path.GetFileNameWithoutExtension(recentlyOpenFile),(mode==0?fileTexture:dirTexture));
+						GUIContent recGui = new GUIContent(Path.GetFileNameWithoutExtension(recentlyOpenFile),(mode==Functioncall.OPEN?fileTexture:dirTexture));
 						
-						if(GUILayout.Button(recGui,(mode==0?fileStyle:dirStyle)))
+						if(GUILayout.Button(recGui,(mode==Functioncall.OPEN?fileStyle:dirStyle)))
 						{
 							filebrowser.setCurrentDirectory(recentlyOpenFile);
 							if(InputHelper.isDblClick())
@@ -256,7 +257,7 @@ public class FilesMenue : MenueWindow_abstract
 				}
 				GUILayout.Space(5);
 			}
-			if(mode ==8 )
+			if(mode ==Functioncall.IMAGE_EDITCODE )
 			{
 				GUIContent leo = new GUIContent(Ba_TextFromCSV.getMsgText("home") , dirTexture_special);
 				if(GUILayout.Button(leo , dirStyle))
@@ -320,7 +321,7 @@ public class FilesMenue : MenueWindow_abstract
 	{
 		filebrowser.filePattern = modesTable[mode][3] as string;
 		// Modes below 8 browse files. Mode 8 and above browse folders only.
-		filebrowser.mode = mode < 8? FileSystemBrowser.modes.FILES_AND_DIRECTORIES : FileSystemBrowser.modes.DIRECTORIES_ONLY;
+		filebrowser.mode = mode < Functioncall.IMAGE_EDITCODE? FileSystemBrowser.modes.FILES_AND_DIRECTORIES : FileSystemBrowser.modes.DIRECTORIES_ONLY;
 		filebrowser.SelectionChanged += HandleFilebrowserSelectionChanged;
 		filebrowser.setEnv (mode);
 
@@ -342,7 +343,7 @@ public class FilesMenue : MenueWindow_abstract
 		switch(mode)
 		{
 			// lastSettings-Behavoir:
-		case 1: /*save as*/ 
+		case Functioncall.SAVE_AS: /*save as*/ 
 			if(!checkFile("saveAs"))	return;
 			settings.setRecentlyOpenFile(fullpath);
 			
@@ -353,7 +354,7 @@ public class FilesMenue : MenueWindow_abstract
 			modesTable[6][5] = stringToEdit;//panos
 			modesTable[7][5] = stringToEdit;//macplayer
 			break;
-		case 0: /*open*/
+		case Functioncall.OPEN: /*open*/
 			if(!checkFile("open"))	return;
 			settings.setRecentlyOpenFile(fullpath);
 
@@ -367,7 +368,7 @@ public class FilesMenue : MenueWindow_abstract
 			modesTable[7][5] = stringToEdit;//macplayer
 			break;
 	
-		case 8:
+		case Functioncall.IMAGE_EDITCODE:
 			settings.setRecentlyOpenFile(path);
 			break;	
 		}

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Utils;
+using Enums;
 
 
 
@@ -36,13 +37,13 @@ public class PlayerMenue : MonoBehaviour, IMenue
     {
       // The payload is an id, a command name, an empty string and false; listeners depend on this
       // order.
-      args1.ret = new System.Object[] { 10, "viewpoints", "", false };
+      args1.ret = new System.Object[] { Functioncall.NEXT, "viewpoints", "", false };
     }
 
     if (GUI.Button(new Rect(Screen.width - 205, 0, 100, 20), Ba_TextFromCSV.getMsgText("Night/Day")))
     {
       // If both buttons report a click in the same pass, only this later one is sent.
-      args1.ret = new System.Object[] { 12, "night/day", "", false };
+      args1.ret = new System.Object[] { Functioncall.DAY_NIGHT, "night/day", "", false };
     }
 
     if (args1.ret != null) HandleFmOK(this, args1);
