@@ -460,8 +460,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		switch(mode) {
 		case 0:			// Transparenz
 			if (dropMaterial != null && dropMaterial.GetTag("WrapTex", false) == "") {
-				bool newTransp = false;
-				newTransp = GUI.Toggle (db.getRect(), isTransparent, Ba_TextFromCSV.getMsgText ("Transparent"));
+				bool newTransp = GUI.Toggle (db.getRect(), isTransparent, Ba_TextFromCSV.getMsgText ("Transparent"));
 				if (isTransparent != newTransp || layerChanged) {
 					isTransparent = newTransp;
 
@@ -501,7 +500,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 						changed = true;
 					}
 					GUI.Label (db.getRect(), Ba_TextFromCSV.getMsgText ("layer") + " " + layer.ToString());
-					f = GUI.HorizontalSlider (db.getRect(), (float) layer, -2f, 3f);
+					f = GUI.HorizontalSlider (db.getRect(), layer, -2f, 3f);
 					if (layer != f) {
 						layer = (int) f;
 						db.blockNavi(Input.GetMouseButton(0));
@@ -730,7 +729,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		dropMaterial = mat;
 		geom = pog;
 		if (dropMaterial != null) {
-			string nam = dropMaterial.shader.name;
+			string shaderName = dropMaterial.shader.name;
 
 			repeatLogo = dropMaterial.GetVector("_WrapLogo").x > 1;
 			logoAlpha = Mathf.Approximately(dropMaterial.GetFloat("_LogoAlpha"), 0);
@@ -752,7 +751,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 			layer = 0;
 			// The layer comes from the last two characters of the shader name, as in "_+2" giving
 			// 2. When parsing fails, TryParse leaves layer 0.
-			int.TryParse(nam.Substring(nam.Length-2, 2), out layer);
+			int.TryParse(shaderName.Substring(shaderName.Length-2, 2), out layer);
 		}
 	}
 }
