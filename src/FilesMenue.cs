@@ -225,7 +225,6 @@ public class FilesMenue : MenueWindow_abstract
 				lastMode = mode;	
 			}
 			
-		GUIContent gui_dirTexture_special = new GUIContent(dirTexture_special);
 
 		GUILayout.BeginVertical ();
 
