@@ -94,9 +94,9 @@ public class Ba_Save_scene : MonoBehaviour
 
             // SymbolsPfad -Sequenz ermitteln
             Dictionary<string, float[][]> currenObjList = new Dictionary<string, float[][]>(Ba_Open_prs.getObjectsList());
-            string[] symbletten = new string[currenObjList.Count];
-            Ba_Open_prs.getObjectsList().Keys.CopyTo(symbletten, 0);
-            formatter.Serialize(binW.BaseStream, symbletten);
+            string[] symbolKeys = new string[currenObjList.Count];
+            Ba_Open_prs.getObjectsList().Keys.CopyTo(symbolKeys, 0);
+            formatter.Serialize(binW.BaseStream, symbolKeys);
 
             // 4xFloat pro Symbol ermitteln
             float[][][] positions = new float[currenObjList.Count][][];
@@ -209,9 +209,9 @@ public class PlayerLib : MonoBehaviour
         binfile = Ba_Save_scene.writeBin(tempdir + "presenterplayer");
         
         // start parameters für zip und  7z
-        string zf = toggle ? " -seml " : " ";
+        string mailSwitch = toggle ? " -seml " : " ";
         t7zArg = "a -t7z \"" + System.IO.Path.GetFullPath(zip7file) + "\" @\"" + System.IO.Path.GetFullPath(listfile)  + "\"" ;
-        tzipArgs = "a -tzip \"" + zipfile + "\"" + zf +" -mx0 \"" + exefile + "\"";
+        tzipArgs = "a -tzip \"" + zipfile + "\"" + mailSwitch +" -mx0 \"" + exefile + "\"";
         killRunningPlayer();
 
         createDataFile();
@@ -343,8 +343,8 @@ public class PlayerLib : MonoBehaviour
             p.Start();
         }
 
-        var txt = Ba_Message.show_YES_NO(Ba_TextFromCSV.getMsgText("startPlayer"));
-        txt.MessageReturn += new EventHandler<MsgArgs>(checkPlayerEXE);
+        var msgWindow = Ba_Message.show_YES_NO(Ba_TextFromCSV.getMsgText("startPlayer"));
+        msgWindow.MessageReturn += new EventHandler<MsgArgs>(checkPlayerEXE);
 
     }
 
