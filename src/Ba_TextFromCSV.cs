@@ -57,17 +57,17 @@ public class Ba_TextFromCSV : MonoBehaviour
 			{
 				//PIN;LocKey;VOK;VOM;VOF
 				
-				string[] value=line.Split(';');
+				string[] fields=line.Split(';');
 				// Only lines with as many fields as the header line count; other lines are
 				// skipped.
-				if (value.Length==menueTextArray[0].Split(';').Length)
+				if (fields.Length==menueTextArray[0].Split(';').Length)
 				{
-					string key=value[1].Trim();
+					string key=fields[1].Trim();
 					if (!loc_Texte.ContainsKey(key))
 					{
 						// Column 2+lang holds the language text, so lang 0 is the third column.
 						// For duplicate keys the first one wins.
-						loc_Texte.Add(key,value[2+lang].Trim());
+						loc_Texte.Add(key,fields[2+lang].Trim());
 					}
 					else
 					{

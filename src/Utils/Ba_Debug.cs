@@ -11,16 +11,16 @@ namespace Utils{
 			Ba_Debug.Log (0, o, null);
 		}
 		/// <summary>
-		/// i selects the level: 0 logs with a running count, 1 logs a warning, 2 logs an error.
+		/// Level 0 logs with a running count, 1 logs a warning, 2 logs an error.
 		/// Other values log nothing but still raise the count.
 		/// </summary>
-		public static void Log(int i,object descr,Object o) {
+		public static void Log(int level,object descr,Object o) {
 			count++;
-			if (i == 0) {
+			if (level == 0) {
 				Debug.Log (count.ToString ()+"   "+descr, o);
-			} else if (i == 1) {
+			} else if (level == 1) {
 				Debug.LogWarning (descr, o);
-			} else if (i == 2) {
+			} else if (level == 2) {
 				Debug.LogError (descr, o);
 			}
 		}
