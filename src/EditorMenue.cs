@@ -266,11 +266,11 @@ public class EditorMenue : MonoBehaviour, IMenue {
 			GUILayout.BeginArea(new Rect(Screen.width-200,0,300,40f));
 			GUILayout.BeginHorizontal();
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("Night/Day"))) {
-				args1.ret = new object[]{12,"night/day","", false};	// Reihenfolge und Inhalt nicht verändern!!
+				args1.ret = new object[]{Functioncall.DAY_NIGHT,"night/day","", false};	// Reihenfolge und Inhalt nicht verändern!!
 				db.activeButton = -1;
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("viewpoints"))) {
-				args1.ret = new object[]{10, "viewpoints", "", false};
+				args1.ret = new object[]{Functioncall.NEXT, "viewpoints", "", false};
 			}
 			GUILayout.EndHorizontal();
 			GUILayout.EndArea();
@@ -280,17 +280,17 @@ public class EditorMenue : MonoBehaviour, IMenue {
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("editmode"))) {
 				editMode = !editMode;
 				db.activeButton = -1;
-				args1.ret = new object[]{11, "editmode", "", editMode};	// Reihenfolge und Inhalt nicht verändern!!
+				args1.ret = new object[]{Functioncall.EDIT, "editmode", "", editMode};	// Reihenfolge und Inhalt nicht verändern!!
 				subMenueIndex = -1;
 				// The first click only, per component, also loads the default silently.
 				if (buttonClick < 0) {
-					fm.run(true, 8, "_silentMode_");				// Default öffnen
+					fm.run(true, Functioncall.IMAGE_EDITCODE, "_silentMode_");				// Default öffnen
 					buttonClick = 1;
 				}
 			}
 			if (editMode) {
 				if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("showPictures"))) {
-					fm.run (true, 8, Ba_TextFromCSV.getMsgText ("loadPictures"));
+					fm.run (true, Functioncall.IMAGE_EDITCODE, Ba_TextFromCSV.getMsgText ("loadPictures"));
 				}
 				GUILayout.Space(20);
 				if (status != "") {
@@ -316,20 +316,20 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		case 0:
 			GUILayout.BeginVertical();
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("open"))) {
-				fm.run(true, 0, "open");
+				fm.run(true, Functioncall.OPEN, "open");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("save"))) {
 				Ba_Save_scene.save();
 				subMenueIndex  = -1;
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("saveAs"))) {
-				fm.run(true, 1, "save");
+				fm.run(true, Functioncall.SAVE_AS, "save");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("importStyle"))) {
-				fm.run(true, 4, "importStyle");
+				fm.run(true, Functioncall.UPDATE_SYMBOLS, "importStyle");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("exportStyle"))) {
-				fm.run(true, 5, "exportStyle");
+				fm.run(true, Functioncall.SAVE_BIN, "exportStyle");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("publish"))) {
 				subMenueIndex = 1;
@@ -338,16 +338,16 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		case 1:
 			GUILayout.BeginVertical();
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("player"))) {
-				fm.run(true, 2, "player");
+				fm.run(true, Functioncall.PLAYERLIB, "player");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("macplayer"))) {
-				fm.run(true, 7, "macplayer");
+				fm.run(true, Functioncall.PLAYERLIB_OSX, "macplayer");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("screenshot"))) {
-				fm.run(true, 3, "screenshot");
+				fm.run(true, Functioncall.IMAGE, "screenshot");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("pano"))) {
-				fm.run(true, 6, "pano");
+				fm.run(true, Functioncall.PANO, "pano");
 			}
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("back"))) {
 				subMenueIndex = 0;
@@ -357,7 +357,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		case 2:											// Menu im Textmodus
 			GUILayout.BeginVertical();
 			if (GUILayout.Button (Ba_TextFromCSV.getMsgText ("open"))) {
-				fm.run(true, 0, "open");
+				fm.run(true, Functioncall.OPEN, "open");
 			}
 			break;
 		case 10:
@@ -460,8 +460,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		switch(mode) {
 		case 0:			// Transparenz
 			if (dropMaterial != null && dropMaterial.GetTag("WrapTex", false) == "") {
-				bool newTransp = false;
-				newTransp = GUI.Toggle (db.getRect(), isTransparent, Ba_TextFromCSV.getMsgText ("Transparent"));
+				bool newTransp = GUI.Toggle (db.getRect(), isTransparent, Ba_TextFromCSV.getMsgText ("Transparent"));
 				if (isTransparent != newTransp || layerChanged) {
 					isTransparent = newTransp;
 
@@ -501,7 +500,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 						changed = true;
 					}
 					GUI.Label (db.getRect(), Ba_TextFromCSV.getMsgText ("layer") + " " + layer.ToString());
-					f = GUI.HorizontalSlider (db.getRect(), (float) layer, -2f, 3f);
+					f = GUI.HorizontalSlider (db.getRect(), layer, -2f, 3f);
 					if (layer != f) {
 						layer = (int) f;
 						db.blockNavi(Input.GetMouseButton(0));
@@ -730,7 +729,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 		dropMaterial = mat;
 		geom = pog;
 		if (dropMaterial != null) {
-			string nam = dropMaterial.shader.name;
+			string shaderName = dropMaterial.shader.name;
 
 			repeatLogo = dropMaterial.GetVector("_WrapLogo").x > 1;
 			logoAlpha = Mathf.Approximately(dropMaterial.GetFloat("_LogoAlpha"), 0);
@@ -752,7 +751,7 @@ public class EditorMenue : MonoBehaviour, IMenue {
 			layer = 0;
 			// The layer comes from the last two characters of the shader name, as in "_+2" giving
 			// 2. When parsing fails, TryParse leaves layer 0.
-			int.TryParse(nam.Substring(nam.Length-2, 2), out layer);
+			int.TryParse(shaderName.Substring(shaderName.Length-2, 2), out layer);
 		}
 	}
 }
