@@ -256,10 +256,10 @@ public class PRES_Material : WRAPPER_Material
         {
             if (settings.settingsTable[i] != null)
             {
-                string[] tmp = ((string)settings.settingsTable[i][0]).Split('#');
+                string[] keyParts = ((string)settings.settingsTable[i][0]).Split('#');
                 // Every key must contain '#' followed by an integer, or parsing throws.
-                int id = int.Parse(tmp[1]);
-                switch (tmp[0])
+                int id = int.Parse(keyParts[1]);
+                switch (keyParts[0])
                 {
                     case "uniqueID":
                         string uId = (string)settings.settingsTable[i][1];
