@@ -498,7 +498,7 @@ public class PRES_Material : WRAPPER_Material
                 // Offset and scale are taken from the source material's properties, not from its
                 // slot fields, so they match what the shader actually used.
                 texSlots[i].offsetvec   = resetMaterial.HasProperty(p) ? resetMaterial.GetTextureOffset(p) : Vector2.zero;
-                Vector3 scale           = resetMaterial.HasProperty(p) ? resetMaterial.GetTextureScale(p) : Vector2.one;
+                Vector2 scale           = resetMaterial.HasProperty(p) ? resetMaterial.GetTextureScale(p) : Vector2.one;
                 texSlots[i].doScale(scale, false);
             }
         }
@@ -684,7 +684,7 @@ public class PRES_Material : WRAPPER_Material
                 break;
             case Functions.HIDE_MATERIAL:
                 // Hide toggles between the clear shader and the shader recorded at initialisation.
-                this.shader = this.shader == clearShader ? this.shader = Shader.Find(this.origShadername) : clearShader;
+                this.shader = this.shader == clearShader ? Shader.Find(this.origShadername) : clearShader;
                 break;
         }
     }
