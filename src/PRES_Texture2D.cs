@@ -65,8 +65,7 @@ public class PRES_Texture2D : WRAPPER_Texture2D
   /// </summary>
   public Ba_Settings getSettings()
   {
-    int max = 8;
-    settings.settingsTable = new System.Object[max][];
+    settings.settingsTable = new System.Object[8][];
     settings.settingsTable[0] = new System.Object[] { "lastFkt", this.lastdropFkt };
     settings.settingsTable[1] = new System.Object[] { "uniqueID", this.uniqueId };
     settings.settingsTable[2] = new System.Object[] { "texType", this.imageType.ToString() };
@@ -334,8 +333,8 @@ public class PRES_Texture2D : WRAPPER_Texture2D
             {
               for (int y = 0; y < this.height; y++)
               {
-                dxPrev = (int)Mathf.Floor((float)(x * scaleX));
-                dyPrev = (int)Mathf.Floor((float)(y * scaleY));
+                dxPrev = (int)Mathf.Floor(x * scaleX);
+                dyPrev = (int)Mathf.Floor(y * scaleY);
 
                 dxNeu = dxPrev + 1;
                 // At the last column or row the neighbour is clamped to the pixel itself, so reads
@@ -352,8 +351,8 @@ public class PRES_Texture2D : WRAPPER_Texture2D
 
                 // dx and dy are the fractional offsets that weight the four neighbours; e.g. 3.4
                 // gives 0.6 for the left pixel and 0.4 for the right.
-                dx = (float)(x * scaleX - dxPrev);
-                dy = (float)(y * scaleY - dyPrev);
+                dx = x * scaleX - dxPrev;
+                dy = y * scaleY - dyPrev;
 
                 fh = 1 - dx;
                 fb = 1 - dy;
@@ -367,22 +366,22 @@ public class PRES_Texture2D : WRAPPER_Texture2D
                 tmpa = (fh * c.b) + (dx * d.b);
 
 
-                blaue = fb * (float)tmpb + dy * (float)tmpa;
+                blaue = fb * tmpb + dy * tmpa;
 
 
                 tmpb = (fh * a.g) + (dx * b.g);
                 tmpa = (fh * c.g) + (dx * d.g);
-                geen = fb * (float)tmpb + dy * (float)tmpa;
+                geen = fb * tmpb + dy * tmpa;
 
 
                 tmpb = (fh * a.r) + (dx * b.r);
                 tmpa = (fh * c.r) + (dx * d.r);
-                red = fb * (float)tmpb + dy * (float)tmpa;
+                red = fb * tmpb + dy * tmpa;
 
 
                 tmpb = (fh * a.a) + (dx * b.a);
                 tmpa = (fh * c.a) + (dx * d.a);
-                alpha = fb * (float)tmpb + dy * (float)tmpa;
+                alpha = fb * tmpb + dy * tmpa;
 
                 SetPixel(x, y, new Color(red, geen, blaue, alpha));
               }
