@@ -322,7 +322,7 @@ public class PRES_Texture2D : WRAPPER_Texture2D
             Color a, b, c, d;
             float red, geen, blaue, alpha;
 
-            float tmpa, tmpb;
+            float rowNeu, rowPrev;
 
             // The size ratio between source and target, e.g. a 1000-pixel source scaled to 512
             // gives 1.953 source pixels per target pixel.
@@ -362,26 +362,26 @@ public class PRES_Texture2D : WRAPPER_Texture2D
                 c = origTex.GetPixel(dxPrev, dyNeu);
                 d = origTex.GetPixel(dxNeu, dyNeu);
 
-                tmpb = (fh * a.b) + (dx * b.b);
-                tmpa = (fh * c.b) + (dx * d.b);
+                rowPrev = (fh * a.b) + (dx * b.b);
+                rowNeu = (fh * c.b) + (dx * d.b);
 
 
-                blaue = fb * tmpb + dy * tmpa;
+                blaue = fb * rowPrev + dy * rowNeu;
 
 
-                tmpb = (fh * a.g) + (dx * b.g);
-                tmpa = (fh * c.g) + (dx * d.g);
-                geen = fb * tmpb + dy * tmpa;
+                rowPrev = (fh * a.g) + (dx * b.g);
+                rowNeu = (fh * c.g) + (dx * d.g);
+                geen = fb * rowPrev + dy * rowNeu;
 
 
-                tmpb = (fh * a.r) + (dx * b.r);
-                tmpa = (fh * c.r) + (dx * d.r);
-                red = fb * tmpb + dy * tmpa;
+                rowPrev = (fh * a.r) + (dx * b.r);
+                rowNeu = (fh * c.r) + (dx * d.r);
+                red = fb * rowPrev + dy * rowNeu;
 
 
-                tmpb = (fh * a.a) + (dx * b.a);
-                tmpa = (fh * c.a) + (dx * d.a);
-                alpha = fb * tmpb + dy * tmpa;
+                rowPrev = (fh * a.a) + (dx * b.a);
+                rowNeu = (fh * c.a) + (dx * d.a);
+                alpha = fb * rowPrev + dy * rowNeu;
 
                 SetPixel(x, y, new Color(red, geen, blaue, alpha));
               }
