@@ -62,8 +62,7 @@ public class ColorTable : MonoBehaviour {
 			);
 			// Table values are 0-255 but Color channels are 0-1, e.g. "255, 127, 0" becomes (1,
 			// 0.498, 0). Dividing scales alpha too, so it is set back to 1 afterwards.
-			float vorV = 255.0f;
-			tempColor = tempColor / vorV;
+			tempColor = tempColor / 255.0f;
 			tempColor.a = 1;
 			return tempColor;
 		}
@@ -158,7 +157,7 @@ public class ColorTable : MonoBehaviour {
 					item.Value.resetTo(new PRES_Material(material), false, true);
 				}
 				if (item.Value.colorFromBlock > -1) {
-					item.Value.SetColor("_Color", getColorObj((int)(item.Value.colorFromBlock)));
+					item.Value.SetColor("_Color", getColorObj(item.Value.colorFromBlock));
 				}
 			}
 		}
