@@ -146,14 +146,14 @@ public class ColorTable : MonoBehaviour {
 		Textout.SetProgress("Set Materials...", 0.5f);
 		yield return 0;
 		foreach (var item in materials) {
-			string name2= item.Key.Split('&')[0];
-			// name2 missing from matAssets means its download failed. A null value means the
+			string matName= item.Key.Split('&')[0];
+			// matName missing from matAssets means its download failed. A null value means the
 			// bundle is still unassigned, and the entry is marked updated without a material
 			// reset.
-			if (!item.Value.isUpdatet && matAssets.ContainsKey(name2)) {
+			if (!item.Value.isUpdatet && matAssets.ContainsKey(matName)) {
 				item.Value.isUpdatet= true;
-				if (matAssets[name2] != null) {
-					Material material= (Material)matAssets[name2].Load(name2, typeof(Material));
+				if (matAssets[matName] != null) {
+					Material material= (Material)matAssets[matName].Load(matName, typeof(Material));
 					item.Value.resetTo(new PRES_Material(material), false, true);
 				}
 				if (item.Value.colorFromBlock > -1) {
