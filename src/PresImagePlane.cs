@@ -73,7 +73,7 @@ public class PresImagePlane : APresenterObject, IPresRowable
         GameObject.DestroyImmediate(a, true);
         renderer.sharedMaterial = material;
         // Layer 9 makes the tile a hit for the editor's drag-start, drop and hover rays.
-        gameObject.layer = 9;
+        gameObject.layer = (int)Layers.Preview_NonHit;
         gameObject.tag = "imgPlane";
     }
     internal void reloadImg()
