@@ -65,12 +65,12 @@ public class PresImagePlane : APresenterObject, IPresRowable
 
         // The temporary primitive only lends its mesh with normals; it is destroyed once the
         // filter and collider share that mesh.
-        GameObject a = GameObject.CreatePrimitive(PrimitiveType.Plane); // use normals
+        GameObject primitive = GameObject.CreatePrimitive(PrimitiveType.Plane); // use normals
         transform.Rotate(90f, 180, 0);
 
-        mf.sharedMesh = a.GetComponent<MeshFilter>().sharedMesh;
+        mf.sharedMesh = primitive.GetComponent<MeshFilter>().sharedMesh;
         GetComponent<MeshCollider>().sharedMesh = mf.sharedMesh;
-        GameObject.DestroyImmediate(a, true);
+        GameObject.DestroyImmediate(primitive, true);
         renderer.sharedMaterial = material;
         // Layer 9 makes the tile a hit for the editor's drag-start, drop and hover rays.
         gameObject.layer = (int)Layers.Preview_NonHit;
