@@ -140,10 +140,10 @@ public class MB_DragNDrop : MonoBehaviour {
                 renderer.sharedMaterial.mainTexture=null;
                 break;
             case Enums.Functions.SET_TEXTURE: renderer.sharedMaterial.color = Color.white;
-                renderer.sharedMaterial.mainTexture = (Texture)((PRES_Texture2D)dragObject.Content).Base_Texture2D;
+                renderer.sharedMaterial.mainTexture = ((PRES_Texture2D)dragObject.Content).Base_Texture2D;
                 break;
             case Enums.Functions.SET_SPECIAL: renderer.sharedMaterial.color = Color.white;
-                renderer.sharedMaterial.mainTexture = (Texture)((PRES_Texture2D)dragObject.Content).Base_Texture2D;
+                renderer.sharedMaterial.mainTexture = ((PRES_Texture2D)dragObject.Content).Base_Texture2D;
                 break;
             case Enums.Functions.NONE:
             case Enums.Functions.SET_SYMBOL:
