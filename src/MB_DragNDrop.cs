@@ -117,9 +117,9 @@ public class MB_DragNDrop : MonoBehaviour {
         }
         return dndObject;
     }
-    public void INIT(Enums.Functions fkt0)
+    public void INIT(Enums.Functions function)
     {
-        Fkt = fkt0;
+        Fkt = function;
     }
     /// <summary>
     /// The dropped object is taken over, becomes owned by this GameObject and counts as enabled.
