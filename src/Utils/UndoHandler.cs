@@ -55,10 +55,10 @@ namespace Utils{
 		/// <summary>
 		/// Returns default(T) when the index is out of range, instead of throwing.
 		/// </summary>
-		public T getLevel(int num0){
-			if (num0 > stack.Count - 1 || num0<0)
+		public T getLevel(int level){
+			if (level > stack.Count - 1 || level<0)
 				return default(T);
-			return stack [num0];
+			return stack [level];
 		}
 	}
 
