@@ -414,27 +414,27 @@ public class PRES_Material : WRAPPER_Material
             {
                 if (showSlot == 1 || isSpecialMat != specialMaterials.Z_HIMMEL)
                 {
-                    RaycastHit tmpHit;
+                    RaycastHit mouseHit;
                     // The ray is cast only against the collider from the drop, within 700 units,
                     // so dragging off the object does nothing.
-                    if (dropHit.collider.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out tmpHit, 700f))
+                    if (dropHit.collider.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out mouseHit, 700f))
                     {
                         // On the press frame, only the grab point is recorded so the following
                         // drag frames move the texture relative to it.
                         if (Input.GetMouseButtonDown(2) || Input.GetMouseButtonDown(1))
                         {
-                            texCoordOnDown = (this.texSlots[currentTexSlot].offsetvec + Vector2.Scale(this.texSlots[showSlot].scalevec, tmpHit.textureCoord));
+                            texCoordOnDown = (this.texSlots[currentTexSlot].offsetvec + Vector2.Scale(this.texSlots[showSlot].scalevec, mouseHit.textureCoord));
                             return;
                         }
                         // Slot 0, or slot 1 with Shift held, drags relative to the grab point.
                         // Otherwise the logo is re-centred on the cursor's second UV.
                         if (showSlot == 0 || Utils.InputHelper.isShiftKey())
                         {
-                            this.texSlots[showSlot].setOffsetValueAndScale((texCoordOnDown - Vector2.Scale(this.texSlots[showSlot].scalevec, tmpHit.textureCoord)), false);
+                            this.texSlots[showSlot].setOffsetValueAndScale((texCoordOnDown - Vector2.Scale(this.texSlots[showSlot].scalevec, mouseHit.textureCoord)), false);
                         }
                         else
                         {
-                            this.texSlots[showSlot].setOffsetValueAndScale(tmpHit, true);
+                            this.texSlots[showSlot].setOffsetValueAndScale(mouseHit, true);
                         }
                     }
                     // While dragging, the scale step below is skipped for this frame.
