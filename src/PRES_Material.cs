@@ -964,13 +964,13 @@ public class PRES_Material : WRAPPER_Material
             {
                 // This maps the mesh UV into texture space the same way the shader does: uv *
                 // scale + offset.
-                Vector2 tmpCoord = new Vector2(textureCoord.x * scalevec.x + offsetvec.x, textureCoord.y * scalevec.y + offsetvec.y);
+                Vector2 mappedCoord = new Vector2(textureCoord.x * scalevec.x + offsetvec.x, textureCoord.y * scalevec.y + offsetvec.y);
                 if(propertyName ==  "_LogoTex")
                 {
                     // _WrapLogo holds x max, x min, y max and y min. Outside those bounds the logo
                     // is treated as fully transparent.
-                    if(tmpCoord.x > mat.GetVector("_WrapLogo").x || tmpCoord.x < mat.GetVector("_WrapLogo").y
-                        || tmpCoord.y > mat.GetVector("_WrapLogo").z || tmpCoord.y < mat.GetVector("_WrapLogo").w)
+                    if(mappedCoord.x > mat.GetVector("_WrapLogo").x || mappedCoord.x < mat.GetVector("_WrapLogo").y
+                        || mappedCoord.y > mat.GetVector("_WrapLogo").z || mappedCoord.y < mat.GetVector("_WrapLogo").w)
                     {
                         return Color.clear;
                     }
@@ -979,19 +979,19 @@ public class PRES_Material : WRAPPER_Material
                 // using the _WrapTex bounds.
                 if(mat.GetTag("WrapTex",false).Contains("_V"))
                 {
-                    if(tmpCoord.y > mat.GetVector("_WrapTex").z || tmpCoord.y < mat.GetVector("_WrapTex").w)
+                    if(mappedCoord.y > mat.GetVector("_WrapTex").z || mappedCoord.y < mat.GetVector("_WrapTex").w)
                     {
                         return Color.clear;
                     }
                 }
                 if(mat.GetTag("WrapTex",false).Contains("_H"))
                 {
-                    if(tmpCoord.x > mat.GetVector("_WrapTex").x || tmpCoord.x < mat.GetVector("_WrapTex").y)
+                    if(mappedCoord.x > mat.GetVector("_WrapTex").x || mappedCoord.x < mat.GetVector("_WrapTex").y)
                     {
                         return Color.clear;
                     }
                 }
-                return currTex.GetPixelBilinear(tmpCoord.x, tmpCoord.y);
+                return currTex.GetPixelBilinear(mappedCoord.x, mappedCoord.y);
             }
             else
             {
