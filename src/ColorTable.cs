@@ -62,8 +62,7 @@ public class ColorTable : MonoBehaviour {
 			);
 			// Table values are 0-255 but Color channels are 0-1, e.g. "255, 127, 0" becomes (1,
 			// 0.498, 0). Dividing scales alpha too, so it is set back to 1 afterwards.
-			float vorV = 255.0f;
-			tempColor = tempColor / vorV;
+			tempColor = tempColor / 255.0f;
 			tempColor.a = 1;
 			return tempColor;
 		}
@@ -147,18 +146,18 @@ public class ColorTable : MonoBehaviour {
 		Textout.SetProgress("Set Materials...", 0.5f);
 		yield return 0;
 		foreach (var item in materials) {
-			string name2= item.Key.Split('&')[0];
-			// name2 missing from matAssets means its download failed. A null value means the
+			string matName= item.Key.Split('&')[0];
+			// matName missing from matAssets means its download failed. A null value means the
 			// bundle is still unassigned, and the entry is marked updated without a material
 			// reset.
-			if (!item.Value.isUpdatet && matAssets.ContainsKey(name2)) {
+			if (!item.Value.isUpdatet && matAssets.ContainsKey(matName)) {
 				item.Value.isUpdatet= true;
-				if (matAssets[name2] != null) {
-					Material material= (Material)matAssets[name2].Load(name2, typeof(Material));
+				if (matAssets[matName] != null) {
+					Material material= (Material)matAssets[matName].Load(matName, typeof(Material));
 					item.Value.resetTo(new PRES_Material(material), false, true);
 				}
 				if (item.Value.colorFromBlock > -1) {
-					item.Value.SetColor("_Color", getColorObj((int)(item.Value.colorFromBlock)));
+					item.Value.SetColor("_Color", getColorObj(item.Value.colorFromBlock));
 				}
 			}
 		}

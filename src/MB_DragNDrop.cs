@@ -117,9 +117,9 @@ public class MB_DragNDrop : MonoBehaviour {
         }
         return dndObject;
     }
-    public void INIT(Enums.Functions fkt0)
+    public void INIT(Enums.Functions function)
     {
-        Fkt = fkt0;
+        Fkt = function;
     }
     /// <summary>
     /// The dropped object is taken over, becomes owned by this GameObject and counts as enabled.
@@ -140,10 +140,10 @@ public class MB_DragNDrop : MonoBehaviour {
                 renderer.sharedMaterial.mainTexture=null;
                 break;
             case Enums.Functions.SET_TEXTURE: renderer.sharedMaterial.color = Color.white;
-                renderer.sharedMaterial.mainTexture = (Texture)((PRES_Texture2D)dragObject.Content).Base_Texture2D;
+                renderer.sharedMaterial.mainTexture = ((PRES_Texture2D)dragObject.Content).Base_Texture2D;
                 break;
             case Enums.Functions.SET_SPECIAL: renderer.sharedMaterial.color = Color.white;
-                renderer.sharedMaterial.mainTexture = (Texture)((PRES_Texture2D)dragObject.Content).Base_Texture2D;
+                renderer.sharedMaterial.mainTexture = ((PRES_Texture2D)dragObject.Content).Base_Texture2D;
                 break;
             case Enums.Functions.NONE:
             case Enums.Functions.SET_SYMBOL:

@@ -256,10 +256,10 @@ public class PRES_Material : WRAPPER_Material
         {
             if (settings.settingsTable[i] != null)
             {
-                string[] tmp = ((string)settings.settingsTable[i][0]).Split('#');
+                string[] keyParts = ((string)settings.settingsTable[i][0]).Split('#');
                 // Every key must contain '#' followed by an integer, or parsing throws.
-                int id = int.Parse(tmp[1]);
-                switch (tmp[0])
+                int id = int.Parse(keyParts[1]);
+                switch (keyParts[0])
                 {
                     case "uniqueID":
                         string uId = (string)settings.settingsTable[i][1];
@@ -414,27 +414,27 @@ public class PRES_Material : WRAPPER_Material
             {
                 if (showSlot == 1 || isSpecialMat != specialMaterials.Z_HIMMEL)
                 {
-                    RaycastHit tmpHit;
+                    RaycastHit mouseHit;
                     // The ray is cast only against the collider from the drop, within 700 units,
                     // so dragging off the object does nothing.
-                    if (dropHit.collider.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out tmpHit, 700f))
+                    if (dropHit.collider.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out mouseHit, 700f))
                     {
                         // On the press frame, only the grab point is recorded so the following
                         // drag frames move the texture relative to it.
                         if (Input.GetMouseButtonDown(2) || Input.GetMouseButtonDown(1))
                         {
-                            texCoordOnDown = (this.texSlots[currentTexSlot].offsetvec + Vector2.Scale(this.texSlots[showSlot].scalevec, tmpHit.textureCoord));
+                            texCoordOnDown = (this.texSlots[currentTexSlot].offsetvec + Vector2.Scale(this.texSlots[showSlot].scalevec, mouseHit.textureCoord));
                             return;
                         }
                         // Slot 0, or slot 1 with Shift held, drags relative to the grab point.
                         // Otherwise the logo is re-centred on the cursor's second UV.
                         if (showSlot == 0 || Utils.InputHelper.isShiftKey())
                         {
-                            this.texSlots[showSlot].setOffsetValueAndScale((texCoordOnDown - Vector2.Scale(this.texSlots[showSlot].scalevec, tmpHit.textureCoord)), false);
+                            this.texSlots[showSlot].setOffsetValueAndScale((texCoordOnDown - Vector2.Scale(this.texSlots[showSlot].scalevec, mouseHit.textureCoord)), false);
                         }
                         else
                         {
-                            this.texSlots[showSlot].setOffsetValueAndScale(tmpHit, true);
+                            this.texSlots[showSlot].setOffsetValueAndScale(mouseHit, true);
                         }
                     }
                     // While dragging, the scale step below is skipped for this frame.
@@ -498,7 +498,7 @@ public class PRES_Material : WRAPPER_Material
                 // Offset and scale are taken from the source material's properties, not from its
                 // slot fields, so they match what the shader actually used.
                 texSlots[i].offsetvec   = resetMaterial.HasProperty(p) ? resetMaterial.GetTextureOffset(p) : Vector2.zero;
-                Vector3 scale           = resetMaterial.HasProperty(p) ? resetMaterial.GetTextureScale(p) : Vector2.one;
+                Vector2 scale           = resetMaterial.HasProperty(p) ? resetMaterial.GetTextureScale(p) : Vector2.one;
                 texSlots[i].doScale(scale, false);
             }
         }
@@ -684,7 +684,7 @@ public class PRES_Material : WRAPPER_Material
                 break;
             case Functions.HIDE_MATERIAL:
                 // Hide toggles between the clear shader and the shader recorded at initialisation.
-                this.shader = this.shader == clearShader ? this.shader = Shader.Find(this.origShadername) : clearShader;
+                this.shader = this.shader == clearShader ? Shader.Find(this.origShadername) : clearShader;
                 break;
         }
     }
@@ -964,13 +964,13 @@ public class PRES_Material : WRAPPER_Material
             {
                 // This maps the mesh UV into texture space the same way the shader does: uv *
                 // scale + offset.
-                Vector2 tmpCoord = new Vector2(textureCoord.x * scalevec.x + offsetvec.x, textureCoord.y * scalevec.y + offsetvec.y);
+                Vector2 mappedCoord = new Vector2(textureCoord.x * scalevec.x + offsetvec.x, textureCoord.y * scalevec.y + offsetvec.y);
                 if(propertyName ==  "_LogoTex")
                 {
                     // _WrapLogo holds x max, x min, y max and y min. Outside those bounds the logo
                     // is treated as fully transparent.
-                    if(tmpCoord.x > mat.GetVector("_WrapLogo").x || tmpCoord.x < mat.GetVector("_WrapLogo").y
-                        || tmpCoord.y > mat.GetVector("_WrapLogo").z || tmpCoord.y < mat.GetVector("_WrapLogo").w)
+                    if(mappedCoord.x > mat.GetVector("_WrapLogo").x || mappedCoord.x < mat.GetVector("_WrapLogo").y
+                        || mappedCoord.y > mat.GetVector("_WrapLogo").z || mappedCoord.y < mat.GetVector("_WrapLogo").w)
                     {
                         return Color.clear;
                     }
@@ -979,19 +979,19 @@ public class PRES_Material : WRAPPER_Material
                 // using the _WrapTex bounds.
                 if(mat.GetTag("WrapTex",false).Contains("_V"))
                 {
-                    if(tmpCoord.y > mat.GetVector("_WrapTex").z || tmpCoord.y < mat.GetVector("_WrapTex").w)
+                    if(mappedCoord.y > mat.GetVector("_WrapTex").z || mappedCoord.y < mat.GetVector("_WrapTex").w)
                     {
                         return Color.clear;
                     }
                 }
                 if(mat.GetTag("WrapTex",false).Contains("_H"))
                 {
-                    if(tmpCoord.x > mat.GetVector("_WrapTex").x || tmpCoord.x < mat.GetVector("_WrapTex").y)
+                    if(mappedCoord.x > mat.GetVector("_WrapTex").x || mappedCoord.x < mat.GetVector("_WrapTex").y)
                     {
                         return Color.clear;
                     }
                 }
-                return currTex.GetPixelBilinear(tmpCoord.x, tmpCoord.y);
+                return currTex.GetPixelBilinear(mappedCoord.x, mappedCoord.y);
             }
             else
             {

@@ -65,8 +65,7 @@ public class PRES_Texture2D : WRAPPER_Texture2D
   /// </summary>
   public Ba_Settings getSettings()
   {
-    int max = 8;
-    settings.settingsTable = new System.Object[max][];
+    settings.settingsTable = new System.Object[8][];
     settings.settingsTable[0] = new System.Object[] { "lastFkt", this.lastdropFkt };
     settings.settingsTable[1] = new System.Object[] { "uniqueID", this.uniqueId };
     settings.settingsTable[2] = new System.Object[] { "texType", this.imageType.ToString() };
@@ -323,7 +322,7 @@ public class PRES_Texture2D : WRAPPER_Texture2D
             Color a, b, c, d;
             float red, geen, blaue, alpha;
 
-            float tmpa, tmpb;
+            float rowNeu, rowPrev;
 
             // The size ratio between source and target, e.g. a 1000-pixel source scaled to 512
             // gives 1.953 source pixels per target pixel.
@@ -334,8 +333,8 @@ public class PRES_Texture2D : WRAPPER_Texture2D
             {
               for (int y = 0; y < this.height; y++)
               {
-                dxPrev = (int)Mathf.Floor((float)(x * scaleX));
-                dyPrev = (int)Mathf.Floor((float)(y * scaleY));
+                dxPrev = (int)Mathf.Floor(x * scaleX);
+                dyPrev = (int)Mathf.Floor(y * scaleY);
 
                 dxNeu = dxPrev + 1;
                 // At the last column or row the neighbour is clamped to the pixel itself, so reads
@@ -352,8 +351,8 @@ public class PRES_Texture2D : WRAPPER_Texture2D
 
                 // dx and dy are the fractional offsets that weight the four neighbours; e.g. 3.4
                 // gives 0.6 for the left pixel and 0.4 for the right.
-                dx = (float)(x * scaleX - dxPrev);
-                dy = (float)(y * scaleY - dyPrev);
+                dx = x * scaleX - dxPrev;
+                dy = y * scaleY - dyPrev;
 
                 fh = 1 - dx;
                 fb = 1 - dy;
@@ -363,26 +362,26 @@ public class PRES_Texture2D : WRAPPER_Texture2D
                 c = origTex.GetPixel(dxPrev, dyNeu);
                 d = origTex.GetPixel(dxNeu, dyNeu);
 
-                tmpb = (fh * a.b) + (dx * b.b);
-                tmpa = (fh * c.b) + (dx * d.b);
+                rowPrev = (fh * a.b) + (dx * b.b);
+                rowNeu = (fh * c.b) + (dx * d.b);
 
 
-                blaue = fb * (float)tmpb + dy * (float)tmpa;
+                blaue = fb * rowPrev + dy * rowNeu;
 
 
-                tmpb = (fh * a.g) + (dx * b.g);
-                tmpa = (fh * c.g) + (dx * d.g);
-                geen = fb * (float)tmpb + dy * (float)tmpa;
+                rowPrev = (fh * a.g) + (dx * b.g);
+                rowNeu = (fh * c.g) + (dx * d.g);
+                geen = fb * rowPrev + dy * rowNeu;
 
 
-                tmpb = (fh * a.r) + (dx * b.r);
-                tmpa = (fh * c.r) + (dx * d.r);
-                red = fb * (float)tmpb + dy * (float)tmpa;
+                rowPrev = (fh * a.r) + (dx * b.r);
+                rowNeu = (fh * c.r) + (dx * d.r);
+                red = fb * rowPrev + dy * rowNeu;
 
 
-                tmpb = (fh * a.a) + (dx * b.a);
-                tmpa = (fh * c.a) + (dx * d.a);
-                alpha = fb * (float)tmpb + dy * (float)tmpa;
+                rowPrev = (fh * a.a) + (dx * b.a);
+                rowNeu = (fh * c.a) + (dx * d.a);
+                alpha = fb * rowPrev + dy * rowNeu;
 
                 SetPixel(x, y, new Color(red, geen, blaue, alpha));
               }
