@@ -404,16 +404,16 @@ public class Ba_Zentrale : MonoBehaviour
 		// ambient goes the other way (0.1 at night, 0.2 by day).
 		GlobalAmbient = isNight?0.7f:0;
 
-		GameObject go  = GameObject.Find("Lights_day");
+		GameObject lightsDay  = GameObject.Find("Lights_day");
 		// Children are set first, then the root is turned back on, so only its lights toggle and
 		// the group stays findable by GameObject.Find.
-		go.SetActiveRecursively(!isNight);
-		go.active = true;
+		lightsDay.SetActiveRecursively(!isNight);
+		lightsDay.active = true;
 
 
-		GameObject go2  = GameObject.Find("Lights_night");
-		go2.SetActiveRecursively(isNight);
-		go2.active = true;
+		GameObject lightsNight  = GameObject.Find("Lights_night");
+		lightsNight.SetActiveRecursively(isNight);
+		lightsNight.active = true;
 		
 		RenderSettings.ambientLight  = isNight?Color.white*0.1f:Color.white*0.2f;
 
@@ -601,18 +601,18 @@ public class Ba_Zentrale : MonoBehaviour
 		
 		cam.Render();
 		
-		Texture2D tex2 = new Texture2D(RenderTexture.active.width,RenderTexture.active.height);
+		Texture2D tex = new Texture2D(RenderTexture.active.width,RenderTexture.active.height);
 		
-		tex2.ReadPixels(new Rect(0,0,RenderTexture.active.width,RenderTexture.active.height),0,0,false);
+		tex.ReadPixels(new Rect(0,0,RenderTexture.active.width,RenderTexture.active.height),0,0,false);
 		
-		tex2.Apply();
+		tex.Apply();
 
 		// Rendering and reading happen before this frame yield; encoding and writing happen after
 		// it.
 		yield return 0;
 		
-	    byte[] bytes = tex2.EncodeToPNG();
-		DestroyObject(tex2);
+	    byte[] bytes = tex.EncodeToPNG();
+		DestroyObject(tex);
 		File.WriteAllBytes(p, bytes);
 		
 		RenderTexture.active = null;
