@@ -659,7 +659,7 @@ public class Ba_Zentrale : MonoBehaviour
 		
 		int column = 6 ;
         int steps =  imgWidth /column;
-		float stepAngle = 360.0f / (float)steps;
+		float stepAngle = 360.0f / steps;
 
         // Left edge of a 6 px strip centred in the view window.
         float readPixLeft =  width/2 - column/2 + cam.pixelRect.x; 
