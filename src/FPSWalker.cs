@@ -292,13 +292,11 @@ public class FPSWalker : MonoBehaviour, INavigation
 	}
 	
 	public void setViewpointTo(Transform t, bool animated){
-		Transform camObj = t;
-		
 		// Works in the horizontal plane only. The target position is backed off 3 units, turned by
 		// the target's rotation, and raised 1 unit. If the walker is directly above the target,
 		// the step is zero.
-		Vector3 dir = Vector3.Scale(camObj.position,new Vector3(1f,0f,1f)) - Vector3.Scale(transform.position, new Vector3(1f,0f,1f));
-		Vector3 step =  (camObj.TransformDirection(dir.normalized*-3)) + t.position;
+		Vector3 dir = Vector3.Scale(t.position,new Vector3(1f,0f,1f)) - Vector3.Scale(transform.position, new Vector3(1f,0f,1f));
+		Vector3 step =  (t.TransformDirection(dir.normalized*-3)) + t.position;
 		
 		
 		// Layout is x, y, z, yaw, pitch (as rotationY), camera local z. The current yaw, pitch and
