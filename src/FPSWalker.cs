@@ -173,11 +173,11 @@ public class FPSWalker : MonoBehaviour, INavigation
 
 					// Camera z is never positive, so the pan scales with zoom distance: at z = -10
 					// the factor is 2 + 10/2 = 7.
-					Vector3 temp = new Vector3(-Input.GetAxis("Mouse X"),-Input.GetAxis("Mouse Y"),0)*1f*(2+ -mainCam.transform.localPosition.z/2);
+					Vector3 pan = new Vector3(-Input.GetAxis("Mouse X"),-Input.GetAxis("Mouse Y"),0)*1f*(2+ -mainCam.transform.localPosition.z/2);
 	
 					// Panning uses the body and pitch rotations snapped to 90° steps. The inverse
 					// body rotation cancels the TransformDirection applied before Move.
-					transVec+= Quaternion.Inverse(transform.rotation) * roundRotation(transform.rotation) *roundRotation(mainCam.transform.parent.localRotation)* temp;
+					transVec+= Quaternion.Inverse(transform.rotation) * roundRotation(transform.rotation) *roundRotation(mainCam.transform.parent.localRotation)* pan;
 				}else{
 					//resets transform on camera
 					transVec*=1/(-mainCam.transform.localPosition.z+1);
