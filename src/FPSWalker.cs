@@ -447,7 +447,7 @@ public class FPSWalker : MonoBehaviour, INavigation
 		return new object[]{rotationX,rotationY, getPosition()};
 	}
 
-    public void setCameraFitToPreview(PresenterSymbol par1)
+    public void setCameraFitToPreview(PresenterSymbol symbol)
     {
     }
 	

@@ -5,5 +5,5 @@ public interface INavigation {
 	Camera getCamera();
 	void setData(object[] o);
 	object[] getData();
-	void setCameraFitToPreview(PresenterSymbol par1);
+	void setCameraFitToPreview(PresenterSymbol symbol);
 }
