@@ -83,7 +83,7 @@ public class MB_CAM_LOD_1 : MonoBehaviour
 	  {
 		if(!enabled || !this.gameObject.active)	return;
 	    // Make and setup shaderCamera
-		if (!(bool)shaderCamera)
+		if (!shaderCamera)
 	    {
 	      shaderCamera = new GameObject ("LOD Camera", typeof (Camera));
 	      shaderCamera.camera.enabled = false;
