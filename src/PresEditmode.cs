@@ -96,9 +96,9 @@ public class PresEditmode : MonoBehaviour {
         Debug.Log("----------------Startend PresEditmode");
     }
 
-    GameObject createFktPlane(string string0, Functions fkt)
+    GameObject createFktPlane(string objectName, Functions fkt)
     {
-        GameObject g = GameObject.Find(string0);
+        GameObject g = GameObject.Find(objectName);
         g.AddComponent<MB_DragNDrop.MB_DragNDrop>().INIT(fkt);
         return g;
     }
