@@ -199,12 +199,12 @@ public class PresEditmode : MonoBehaviour {
                 // The highlight only turns into a preview of the real content after the pointer
                 // has rested on the same object for the delay; ignoreDelay keeps it on until the
                 // pointer moves to another object.
-                bool _bool = InputHelper.getMouseDelay(.4f);
+                bool rested = InputHelper.getMouseDelay(.4f);
                 castSymbol(Camera.mainCamera.ScreenPointToRay(Input.mousePosition), 0);
                 if (apso != null)
                 {
                     if (last_apso == apso)
-                        if (!_bool && !ignoreDelay)
+                        if (!rested && !ignoreDelay)
                             apso.setDragOver(dropHit, overOnlydragObject, true);
                         else
                         {
