@@ -161,12 +161,12 @@ public class PresEditmode : MonoBehaviour {
                 }
                 else
                 {
-                    Vector3 z = dragHit.collider.transform.localScale;
+                    Vector3 planeScale = dragHit.collider.transform.localScale;
                     dragCube.GetComponent<MB_DragNDrop.MB_DragNDrop>().setDnDObject(dragObject);
                     // Texture drags keep the source plane's aspect: the cube takes a quarter of
                     // the clicked plane's scale.
                     if (dragObject.Function == Functions.SET_TEXTURE)
-                        dragCubeTransform.transform.localScale = z * .25f;
+                        dragCubeTransform.transform.localScale = planeScale * .25f;
                 }
 
                 isDrag(dragCubeTransform);
@@ -297,8 +297,8 @@ public class PresEditmode : MonoBehaviour {
 
                     // The preview keeps the image's width to height ratio at a fixed height of
                     // 0.2; for example a plane scaled 3 by 2 gives 0.3 by 0.2.
-                    float c = hit.collider.transform.localScale.x / hit.collider.transform.localScale.z;
-                    imgPreview.transform.localScale = new Vector3(c * .2f, 1, .2f);
+                    float aspect = hit.collider.transform.localScale.x / hit.collider.transform.localScale.z;
+                    imgPreview.transform.localScale = new Vector3(aspect * .2f, 1, .2f);
                     // Resting on an image again cancels a pending hide started when the pointer
                     // left it.
                     StopCoroutine("hidePrevImg");
