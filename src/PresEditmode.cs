@@ -397,15 +397,15 @@ public class PresEditmode : MonoBehaviour {
             ColorTableTex = new Texture2D(4, 4, TextureFormat.RGB24, false);
             ColorTableTex.name = "$$_colorTable";
             ColorTableTex.filterMode = UnityEngine.FilterMode.Point;
-            Color[] aa = new Color[ColorTableTex.width * ColorTableTex.height];
-            for (int q = 0; q < aa.Length; q++)
+            Color[] cells = new Color[ColorTableTex.width * ColorTableTex.height];
+            for (int q = 0; q < cells.Length; q++)
             {
-                // ff runs from 0 to 5.625 over the 16 cells, so Ceil never reaches past index 6 of
+                // hue runs from 0 to 5.625 over the 16 cells, so Ceil never reaches past index 6 of
                 // maincolors, the red that closes the hue circle.
-                float ff = (float)q / aa.Length * 6f;
-                aa[q] = Vector4.Lerp(maincolors[(int)Mathf.Floor(ff)], maincolors[(int)Mathf.Ceil(ff)], ff % 1f);
+                float hue = (float)q / cells.Length * 6f;
+                cells[q] = Vector4.Lerp(maincolors[(int)Mathf.Floor(hue)], maincolors[(int)Mathf.Ceil(hue)], hue % 1f);
             }
-            ColorTableTex.SetPixels(aa);
+            ColorTableTex.SetPixels(cells);
         }
         else
             ColorTableTex.SetPixel((int)(txCoord.x * ColorTableTex.width), (int)(txCoord.y * ColorTableTex.height), c);
@@ -416,9 +416,9 @@ public class PresEditmode : MonoBehaviour {
     {
         return ColorTableTex.GetPixels();
     }
-    public void setColorTable(Color[] cc)
+    public void setColorTable(Color[] colors)
     {
-        ColorTableTex.SetPixels(cc);
+        ColorTableTex.SetPixels(colors);
         ColorTableTex.Apply();
     }
     /// <summary>
