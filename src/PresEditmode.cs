@@ -432,11 +432,11 @@ public class PresEditmode : MonoBehaviour {
         {
             ColorTex = new Texture2D(64, 4, TextureFormat.RGB24, false);
         }
-        Color[] b = new Color[2] { Color.black, Color.white };
+        Color[] blackWhite = new Color[2] { Color.black, Color.white };
         int row = (int)(txCoord.y * ColorTex.height);
         // Hue segment under the click; a UV of 0.5 gives (int)(3.5 - 1) = 2.
-        int num = (int)(txCoord.x * maincolors.Length - 1f);
-        // Shift-clicking the hue row toggles a zoom onto two segments starting at num; any other
+        int segment = (int)(txCoord.x * maincolors.Length - 1f);
+        // Shift-clicking the hue row toggles a zoom onto two segments starting at the clicked one; any other
         // click turns it off.
         if (row == 2 && Input.GetKey(KeyCode.LeftShift))
             stretchColor = !stretchColor;
@@ -453,22 +453,22 @@ public class PresEditmode : MonoBehaviour {
             float u = (float)i / (cw + 1);
             // g stays below scale plus the offset, which is at most 4, so Ceil stays inside the 7
             // entries.
-            float g = i / ((float)(cw + 1) / scale) + (stretchColor ? Mathf.Min(num, maincolors.Length - 3) : 0);
+            float g = i / ((float)(cw + 1) / scale) + (stretchColor ? Mathf.Min(segment, maincolors.Length - 3) : 0);
             rainbow = Vector4.Lerp(maincolors[(int)Mathf.Floor(g)], maincolors[(int)Mathf.Ceil(g)], u * scale % 1f);
             for (int j = 0; j < ch; j++)
             {
-                Color cBOTTOF = ColorTex.GetPixel(i, j);
+                Color pixel = ColorTex.GetPixel(i, j);
                 if (j == 3)
                 {
                     // The left 10% is black and the next 10% white; the rest runs from black to
                     // white.
-                    if (u < .1f) cBOTTOF = Color.black;
-                    else if (u < .2f) cBOTTOF = Color.white;
-                    else cBOTTOF = Color.Lerp(b[0], b[1], (u - .2f) / .8f);
+                    if (u < .1f) pixel = Color.black;
+                    else if (u < .2f) pixel = Color.white;
+                    else pixel = Color.Lerp(blackWhite[0], blackWhite[1], (u - .2f) / .8f);
                 }
                 else if (j == 2)
                 {
-                    cBOTTOF = rainbow;
+                    pixel = rainbow;
                 }
                 else if (j == 1)
                 {
@@ -476,7 +476,7 @@ public class PresEditmode : MonoBehaviour {
                     // with k picking the end colour.
                     float k = (float)Math.Round(u);
                     if (row == 2)
-                        cBOTTOF = Color.Lerp((Color)c, b[(int)k], Mathf.Abs(u * 2f - 1f));
+                        pixel = Color.Lerp((Color)c, blackWhite[(int)k], Mathf.Abs(u * 2f - 1f));
                 }
                 else
                 {
@@ -488,9 +488,9 @@ public class PresEditmode : MonoBehaviour {
                         gray = new Color(grayValue, grayValue, grayValue);
                     }
                     if(row != 0)
-                    cBOTTOF = Color.Lerp((Color)c, gray, u);
+                    pixel = Color.Lerp((Color)c, gray, u);
                 }
-                ColorTex.SetPixel(i, j, cBOTTOF);
+                ColorTex.SetPixel(i, j, pixel);
             }
         }
         ColorTex.Apply(false);
