@@ -496,15 +496,15 @@ public class PresEditmode : MonoBehaviour {
         ColorTex.Apply(false);
         return ColorTex;
     }
-    protected void isDrag(GameObject b)
+    protected void isDrag(GameObject target)
     {
         // Only the drag cube counts as a drag; scrolling a row or the symbol strip just sets
         // moveTrans.
-        drag = b == dragCubeTransform;
+        drag = target == dragCubeTransform;
         dragCube.GetComponentInChildren(typeof(Renderer)).renderer.enabled = drag;
-        moveTrans = b;
+        moveTrans = target;
         if (cl != null)
-            cl(this, new MsgArgs1(b != null, b == dragCubeTransform));
+            cl(this, new MsgArgs1(target != null, target == dragCubeTransform));
     }
     public void setImgageRow(int row, string folder, bool subdir, Functions fkt) //### instantiate imgRow
     {
