@@ -35,7 +35,7 @@ public class PresEditmode : MonoBehaviour {
     private Color[] maincolors = new Color[7] { Color.red, new Color(1f, 1f, 0f), Color.green, Color.cyan, Color.blue, Color.magenta, Color.red };
     Color gray = Color.gray;
 
-    private static EventHandler<MsgArgs1> cl;
+    private static EventHandler<MsgArgs1> dragActiveHandlers;
     private int lastRayCollID = -1;
 
     private PresenterObject_Geometry apso, last_apso;
@@ -43,8 +43,8 @@ public class PresEditmode : MonoBehaviour {
 
     public static event EventHandler<MsgArgs1> DragActive
     {
-        add { cl += value; }
-        remove { cl -= value; }
+        add { dragActiveHandlers += value; }
+        remove { dragActiveHandlers -= value; }
     }
     void Start()
     {
@@ -118,8 +118,8 @@ public class PresEditmode : MonoBehaviour {
         // and skips all mouse handling.
         if (Input.GetKey(ApplicationStatus.altNaviKC))
         {
-            if (cl != null)
-                cl(this, new MsgArgs1(false));
+            if (dragActiveHandlers != null)
+                dragActiveHandlers(this, new MsgArgs1(false));
             return;
         }
 
@@ -503,8 +503,8 @@ public class PresEditmode : MonoBehaviour {
         drag = target == dragCubeTransform;
         dragCube.GetComponentInChildren(typeof(Renderer)).renderer.enabled = drag;
         moveTrans = target;
-        if (cl != null)
-            cl(this, new MsgArgs1(target != null, target == dragCubeTransform));
+        if (dragActiveHandlers != null)
+            dragActiveHandlers(this, new MsgArgs1(target != null, target == dragCubeTransform));
     }
     public void setImgageRow(int row, string folder, bool subdir, Functions fkt) //### instantiate imgRow
     {
@@ -549,8 +549,8 @@ public class PresEditmode : MonoBehaviour {
         enabled = b;
         if (prevCam)
             prevCam.enabled = b;
-        if (cl != null)
-            cl(this, new MsgArgs1(false));
+        if (dragActiveHandlers != null)
+            dragActiveHandlers(this, new MsgArgs1(false));
     }
     public void disable(bool b)
     {
