@@ -57,7 +57,7 @@ public class PresEditmode : MonoBehaviour {
 
         colorPlane = createFktPlane("ColorPlane", Functions.SET_COLOR);
         colorTable = createFktPlane("ColorTable", Functions.SET_COLOR);
-        colorTable.renderer.sharedMaterial.mainTexture = (Texture)setColorTable(Color.blue, new Vector2(.6f, .6f));
+        colorTable.renderer.sharedMaterial.mainTexture = setColorTable(Color.blue, new Vector2(.6f, .6f));
 
         previewBgr = GameObject.Find("PreviewBlende_bgr");
         symbolBlende = GameObject.Find("PreviewBlende_symb");
@@ -81,7 +81,7 @@ public class PresEditmode : MonoBehaviour {
         dragCube = GameObject.Find("DragCubePlane");
         dragCube.AddComponent<MB_DragNDrop.MB_DragNDrop>();
 
-        colorPlane.renderer.sharedMaterial.mainTexture = (Texture)setColorTexture(Color.blue, new Vector2(.6f, .6f));
+        colorPlane.renderer.sharedMaterial.mainTexture = setColorTexture(Color.blue, new Vector2(.6f, .6f));
         colorPlane.renderer.sharedMaterial.mainTexture.name = "$$_colorPlane";
 
         // Must run before the row INIT below, because it sets screenSizeFactor and the imgScale
