@@ -179,7 +179,7 @@ public class PresEditmode : MonoBehaviour {
             // scene geometry is cleared.
             if (Physics.Raycast(ray, out dropHit, 3000, hitMask_buttonUp))
             {
-                if (dropHit.collider.gameObject.layer == 9 && Input.GetMouseButtonUp(0))
+                if (dropHit.collider.gameObject.layer == (int)Layers.Preview_NonHit && Input.GetMouseButtonUp(0))
                 {
                     if (dropHit.collider.gameObject == colorPlane)
                         setColorTexture((Color)dragObject.Content, dropHit.textureCoord);
