@@ -173,11 +173,11 @@ public class FPSWalker : MonoBehaviour, INavigation
 
 					// Camera z is never positive, so the pan scales with zoom distance: at z = -10
 					// the factor is 2 + 10/2 = 7.
-					Vector3 temp = new Vector3(-Input.GetAxis("Mouse X"),-Input.GetAxis("Mouse Y"),0)*1f*(2+ -mainCam.transform.localPosition.z/2);
+					Vector3 pan = new Vector3(-Input.GetAxis("Mouse X"),-Input.GetAxis("Mouse Y"),0)*1f*(2+ -mainCam.transform.localPosition.z/2);
 	
 					// Panning uses the body and pitch rotations snapped to 90° steps. The inverse
 					// body rotation cancels the TransformDirection applied before Move.
-					transVec+= Quaternion.Inverse(transform.rotation) * roundRotation(transform.rotation) *roundRotation(mainCam.transform.parent.localRotation)* temp;
+					transVec+= Quaternion.Inverse(transform.rotation) * roundRotation(transform.rotation) *roundRotation(mainCam.transform.parent.localRotation)* pan;
 				}else{
 					//resets transform on camera
 					transVec*=1/(-mainCam.transform.localPosition.z+1);
@@ -292,13 +292,11 @@ public class FPSWalker : MonoBehaviour, INavigation
 	}
 	
 	public void setViewpointTo(Transform t, bool animated){
-		Transform camObj = t;
-		
 		// Works in the horizontal plane only. The target position is backed off 3 units, turned by
 		// the target's rotation, and raised 1 unit. If the walker is directly above the target,
 		// the step is zero.
-		Vector3 dir = Vector3.Scale(camObj.position,new Vector3(1f,0f,1f)) - Vector3.Scale(transform.position, new Vector3(1f,0f,1f));
-		Vector3 step =  (camObj.TransformDirection(dir.normalized*-3)) + t.position;
+		Vector3 dir = Vector3.Scale(t.position,new Vector3(1f,0f,1f)) - Vector3.Scale(transform.position, new Vector3(1f,0f,1f));
+		Vector3 step =  (t.TransformDirection(dir.normalized*-3)) + t.position;
 		
 		
 		// Layout is x, y, z, yaw, pitch (as rotationY), camera local z. The current yaw, pitch and
@@ -449,7 +447,7 @@ public class FPSWalker : MonoBehaviour, INavigation
 		return new object[]{rotationX,rotationY, getPosition()};
 	}
 
-    public void setCameraFitToPreview(PresenterSymbol par1)
+    public void setCameraFitToPreview(PresenterSymbol symbol)
     {
     }
 	

@@ -35,7 +35,7 @@ public class PresEditmode : MonoBehaviour {
     private Color[] maincolors = new Color[7] { Color.red, new Color(1f, 1f, 0f), Color.green, Color.cyan, Color.blue, Color.magenta, Color.red };
     Color gray = Color.gray;
 
-    private static EventHandler<MsgArgs1> cl;
+    private static EventHandler<MsgArgs1> dragActiveHandlers;
     private int lastRayCollID = -1;
 
     private PresenterObject_Geometry apso, last_apso;
@@ -43,8 +43,8 @@ public class PresEditmode : MonoBehaviour {
 
     public static event EventHandler<MsgArgs1> DragActive
     {
-        add { cl += value; }
-        remove { cl -= value; }
+        add { dragActiveHandlers += value; }
+        remove { dragActiveHandlers -= value; }
     }
     void Start()
     {
@@ -57,7 +57,7 @@ public class PresEditmode : MonoBehaviour {
 
         colorPlane = createFktPlane("ColorPlane", Functions.SET_COLOR);
         colorTable = createFktPlane("ColorTable", Functions.SET_COLOR);
-        colorTable.renderer.sharedMaterial.mainTexture = (Texture)setColorTable(Color.blue, new Vector2(.6f, .6f));
+        colorTable.renderer.sharedMaterial.mainTexture = setColorTable(Color.blue, new Vector2(.6f, .6f));
 
         previewBgr = GameObject.Find("PreviewBlende_bgr");
         symbolBlende = GameObject.Find("PreviewBlende_symb");
@@ -81,7 +81,7 @@ public class PresEditmode : MonoBehaviour {
         dragCube = GameObject.Find("DragCubePlane");
         dragCube.AddComponent<MB_DragNDrop.MB_DragNDrop>();
 
-        colorPlane.renderer.sharedMaterial.mainTexture = (Texture)setColorTexture(Color.blue, new Vector2(.6f, .6f));
+        colorPlane.renderer.sharedMaterial.mainTexture = setColorTexture(Color.blue, new Vector2(.6f, .6f));
         colorPlane.renderer.sharedMaterial.mainTexture.name = "$$_colorPlane";
 
         // Must run before the row INIT below, because it sets screenSizeFactor and the imgScale
@@ -96,9 +96,9 @@ public class PresEditmode : MonoBehaviour {
         Debug.Log("----------------Startend PresEditmode");
     }
 
-    GameObject createFktPlane(string string0, Functions fkt)
+    GameObject createFktPlane(string objectName, Functions fkt)
     {
-        GameObject g = GameObject.Find(string0);
+        GameObject g = GameObject.Find(objectName);
         g.AddComponent<MB_DragNDrop.MB_DragNDrop>().INIT(fkt);
         return g;
     }
@@ -118,8 +118,8 @@ public class PresEditmode : MonoBehaviour {
         // and skips all mouse handling.
         if (Input.GetKey(ApplicationStatus.altNaviKC))
         {
-            if (cl != null)
-                cl(this, new MsgArgs1(false));
+            if (dragActiveHandlers != null)
+                dragActiveHandlers(this, new MsgArgs1(false));
             return;
         }
 
@@ -161,12 +161,12 @@ public class PresEditmode : MonoBehaviour {
                 }
                 else
                 {
-                    Vector3 z = dragHit.collider.transform.localScale;
+                    Vector3 planeScale = dragHit.collider.transform.localScale;
                     dragCube.GetComponent<MB_DragNDrop.MB_DragNDrop>().setDnDObject(dragObject);
                     // Texture drags keep the source plane's aspect: the cube takes a quarter of
                     // the clicked plane's scale.
                     if (dragObject.Function == Functions.SET_TEXTURE)
-                        dragCubeTransform.transform.localScale = z * .25f;
+                        dragCubeTransform.transform.localScale = planeScale * .25f;
                 }
 
                 isDrag(dragCubeTransform);
@@ -179,7 +179,7 @@ public class PresEditmode : MonoBehaviour {
             // scene geometry is cleared.
             if (Physics.Raycast(ray, out dropHit, 3000, hitMask_buttonUp))
             {
-                if (dropHit.collider.gameObject.layer == 9 && Input.GetMouseButtonUp(0))
+                if (dropHit.collider.gameObject.layer == (int)Layers.Preview_NonHit && Input.GetMouseButtonUp(0))
                 {
                     if (dropHit.collider.gameObject == colorPlane)
                         setColorTexture((Color)dragObject.Content, dropHit.textureCoord);
@@ -199,12 +199,12 @@ public class PresEditmode : MonoBehaviour {
                 // The highlight only turns into a preview of the real content after the pointer
                 // has rested on the same object for the delay; ignoreDelay keeps it on until the
                 // pointer moves to another object.
-                bool _bool = InputHelper.getMouseDelay(.4f);
+                bool rested = InputHelper.getMouseDelay(.4f);
                 castSymbol(Camera.mainCamera.ScreenPointToRay(Input.mousePosition), 0);
                 if (apso != null)
                 {
                     if (last_apso == apso)
-                        if (!_bool && !ignoreDelay)
+                        if (!rested && !ignoreDelay)
                             apso.setDragOver(dropHit, overOnlydragObject, true);
                         else
                         {
@@ -297,8 +297,8 @@ public class PresEditmode : MonoBehaviour {
 
                     // The preview keeps the image's width to height ratio at a fixed height of
                     // 0.2; for example a plane scaled 3 by 2 gives 0.3 by 0.2.
-                    float c = hit.collider.transform.localScale.x / hit.collider.transform.localScale.z;
-                    imgPreview.transform.localScale = new Vector3(c * .2f, 1, .2f);
+                    float aspect = hit.collider.transform.localScale.x / hit.collider.transform.localScale.z;
+                    imgPreview.transform.localScale = new Vector3(aspect * .2f, 1, .2f);
                     // Resting on an image again cancels a pending hide started when the pointer
                     // left it.
                     StopCoroutine("hidePrevImg");
@@ -397,15 +397,15 @@ public class PresEditmode : MonoBehaviour {
             ColorTableTex = new Texture2D(4, 4, TextureFormat.RGB24, false);
             ColorTableTex.name = "$$_colorTable";
             ColorTableTex.filterMode = UnityEngine.FilterMode.Point;
-            Color[] aa = new Color[ColorTableTex.width * ColorTableTex.height];
-            for (int q = 0; q < aa.Length; q++)
+            Color[] cells = new Color[ColorTableTex.width * ColorTableTex.height];
+            for (int q = 0; q < cells.Length; q++)
             {
-                // ff runs from 0 to 5.625 over the 16 cells, so Ceil never reaches past index 6 of
+                // hue runs from 0 to 5.625 over the 16 cells, so Ceil never reaches past index 6 of
                 // maincolors, the red that closes the hue circle.
-                float ff = (float)q / aa.Length * 6f;
-                aa[q] = Vector4.Lerp(maincolors[(int)Mathf.Floor(ff)], maincolors[(int)Mathf.Ceil(ff)], ff % 1f);
+                float hue = (float)q / cells.Length * 6f;
+                cells[q] = Vector4.Lerp(maincolors[(int)Mathf.Floor(hue)], maincolors[(int)Mathf.Ceil(hue)], hue % 1f);
             }
-            ColorTableTex.SetPixels(aa);
+            ColorTableTex.SetPixels(cells);
         }
         else
             ColorTableTex.SetPixel((int)(txCoord.x * ColorTableTex.width), (int)(txCoord.y * ColorTableTex.height), c);
@@ -416,9 +416,9 @@ public class PresEditmode : MonoBehaviour {
     {
         return ColorTableTex.GetPixels();
     }
-    public void setColorTable(Color[] cc)
+    public void setColorTable(Color[] colors)
     {
-        ColorTableTex.SetPixels(cc);
+        ColorTableTex.SetPixels(colors);
         ColorTableTex.Apply();
     }
     /// <summary>
@@ -432,11 +432,11 @@ public class PresEditmode : MonoBehaviour {
         {
             ColorTex = new Texture2D(64, 4, TextureFormat.RGB24, false);
         }
-        Color[] b = new Color[2] { Color.black, Color.white };
+        Color[] blackWhite = new Color[2] { Color.black, Color.white };
         int row = (int)(txCoord.y * ColorTex.height);
         // Hue segment under the click; a UV of 0.5 gives (int)(3.5 - 1) = 2.
-        int num = (int)(txCoord.x * maincolors.Length - 1f);
-        // Shift-clicking the hue row toggles a zoom onto two segments starting at num; any other
+        int segment = (int)(txCoord.x * maincolors.Length - 1f);
+        // Shift-clicking the hue row toggles a zoom onto two segments starting at the clicked one; any other
         // click turns it off.
         if (row == 2 && Input.GetKey(KeyCode.LeftShift))
             stretchColor = !stretchColor;
@@ -453,22 +453,22 @@ public class PresEditmode : MonoBehaviour {
             float u = (float)i / (cw + 1);
             // g stays below scale plus the offset, which is at most 4, so Ceil stays inside the 7
             // entries.
-            float g = i / ((float)(cw + 1) / scale) + (stretchColor ? Mathf.Min(num, maincolors.Length - 3) : 0);
+            float g = i / ((float)(cw + 1) / scale) + (stretchColor ? Mathf.Min(segment, maincolors.Length - 3) : 0);
             rainbow = Vector4.Lerp(maincolors[(int)Mathf.Floor(g)], maincolors[(int)Mathf.Ceil(g)], u * scale % 1f);
             for (int j = 0; j < ch; j++)
             {
-                Color cBOTTOF = ColorTex.GetPixel(i, j);
+                Color pixel = ColorTex.GetPixel(i, j);
                 if (j == 3)
                 {
                     // The left 10% is black and the next 10% white; the rest runs from black to
                     // white.
-                    if (u < .1f) cBOTTOF = Color.black;
-                    else if (u < .2f) cBOTTOF = Color.white;
-                    else cBOTTOF = Color.Lerp(b[0], b[1], (u - .2f) / .8f);
+                    if (u < .1f) pixel = Color.black;
+                    else if (u < .2f) pixel = Color.white;
+                    else pixel = Color.Lerp(blackWhite[0], blackWhite[1], (u - .2f) / .8f);
                 }
                 else if (j == 2)
                 {
-                    cBOTTOF = rainbow;
+                    pixel = rainbow;
                 }
                 else if (j == 1)
                 {
@@ -476,7 +476,7 @@ public class PresEditmode : MonoBehaviour {
                     // with k picking the end colour.
                     float k = (float)Math.Round(u);
                     if (row == 2)
-                        cBOTTOF = Color.Lerp((Color)c, b[(int)k], Mathf.Abs(u * 2f - 1f));
+                        pixel = Color.Lerp((Color)c, blackWhite[(int)k], Mathf.Abs(u * 2f - 1f));
                 }
                 else
                 {
@@ -488,23 +488,23 @@ public class PresEditmode : MonoBehaviour {
                         gray = new Color(grayValue, grayValue, grayValue);
                     }
                     if(row != 0)
-                    cBOTTOF = Color.Lerp((Color)c, gray, u);
+                    pixel = Color.Lerp((Color)c, gray, u);
                 }
-                ColorTex.SetPixel(i, j, cBOTTOF);
+                ColorTex.SetPixel(i, j, pixel);
             }
         }
         ColorTex.Apply(false);
         return ColorTex;
     }
-    protected void isDrag(GameObject b)
+    protected void isDrag(GameObject target)
     {
         // Only the drag cube counts as a drag; scrolling a row or the symbol strip just sets
         // moveTrans.
-        drag = b == dragCubeTransform;
+        drag = target == dragCubeTransform;
         dragCube.GetComponentInChildren(typeof(Renderer)).renderer.enabled = drag;
-        moveTrans = b;
-        if (cl != null)
-            cl(this, new MsgArgs1(b != null, b == dragCubeTransform));
+        moveTrans = target;
+        if (dragActiveHandlers != null)
+            dragActiveHandlers(this, new MsgArgs1(target != null, target == dragCubeTransform));
     }
     public void setImgageRow(int row, string folder, bool subdir, Functions fkt) //### instantiate imgRow
     {
@@ -549,8 +549,8 @@ public class PresEditmode : MonoBehaviour {
         enabled = b;
         if (prevCam)
             prevCam.enabled = b;
-        if (cl != null)
-            cl(this, new MsgArgs1(false));
+        if (dragActiveHandlers != null)
+            dragActiveHandlers(this, new MsgArgs1(false));
     }
     public void disable(bool b)
     {
