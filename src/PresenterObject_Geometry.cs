@@ -291,7 +291,7 @@ public class PresenterObject_Geometry : APresenterObject,IDropable {
 		symbolObject.getSymbol().setPreviewLayer( Enums.Layers.Preview_True);
 		// The preview layer is set only for this raycast, so the hit refers to the symbol and
 		// dropHit is replaced with it.
-		Physics.Raycast(ray,out dropHit, 3000f, 1 << 8);
+		Physics.Raycast(ray,out dropHit, 3000f, 1 << (int)Enums.Layers.Preview_True);
 		symbolObject.getSymbol().setPreviewLayer( Enums.Layers.Preview_False);
 		
 		

@@ -500,7 +500,7 @@ public class PresenterSymbol : MonoBehaviour
                         // surface on layer 8.
                         Ray ray = new Ray(bounds.center + Vector3.forward * 2f + SymbolCollectionTransform.position, Vector3.back);
                         RaycastHit ri;
-                        if (Physics.Raycast(ray, out ri, 4f, 256))
+                        if (Physics.Raycast(ray, out ri, 4f, 1 << (int)Enums.Layers.Preview_True))
                         {
                             if (v[j].z > bounds.min.z && v[j].z < bounds.max.z)
                             {
@@ -574,9 +574,9 @@ public class PresenterSymbol : MonoBehaviour
         cam.farClipPlane = sizes.z + offset;
         cam.enabled = false;
         cam.orthographic = true;
-        // Layer mask 256 is layer 8, the same mask used by the raycast in getLoDMeshes. Only
+        // The Preview_True layer alone, the same mask used by the raycast in getLoDMeshes. Only
         // geometry on that layer is captured.
-        cam.cullingMask = 256;
+        cam.cullingMask = 1 << (int)Enums.Layers.Preview_True;
         // A zero alpha background leaves the parts of the texture outside the symbol transparent
         // on the impostor.
         cam.backgroundColor = new Color(0.5f, 0.5f, 0.5f, 0f);

@@ -173,9 +173,9 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 meshMatDic.Add(meshList, this.material.Base_Material);
 
                 MirrorReflection mr = GameObject.Find("Ground").GetComponent<MirrorReflection>();
-                // Adds layer 15 to the ground mirror's reflected layers. This expects a GameObject
+                // Adds the LOD_1 layer to the ground mirror's reflected layers. This expects a GameObject
                 // named "Ground" that has a MirrorReflection.
-                mr.m_ReflectLayers |= 1 << 15;    //reflect lod also
+                mr.m_ReflectLayers |= 1 << (int)Enums.Layers.LOD_1;    //reflect lod also
             }
 
             Matrix4x4 raycheckOffset = Matrix4x4.identity;
@@ -410,7 +410,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 // Moves the ray just below each hit and casts again, so every stacked collider on
                 // layer 12 within 2 units adds its own Y offset, lowest last. The loop stops only
                 // when nothing more is hit.
-                while (Physics.Raycast(ray, out hit,2,4096)) //Y-Layer 12
+                while (Physics.Raycast(ray, out hit,2,1 << (int)Enums.Layers.RaycheckForZ)) //Y-Layer 12
                 {
                     // The 0.001 step down keeps the next cast from hitting the same surface again.
                     ray.origin = hit.point - new Vector3(0,0.001f,0);
@@ -431,7 +431,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 // further below.
                 if (!hitZ && !this.getSymbol().name.StartsWith("Z_"))
                 {
-                    if (Physics.Raycast(ray, out hit, 50, 4096)) //Y-Layer 12
+                    if (Physics.Raycast(ray, out hit, 50, 1 << (int)Enums.Layers.RaycheckForZ)) //Y-Layer 12
                     {
                         PresenterObject_Geometry po = hit.collider.gameObject.GetComponent<PresenterObject_Geometry>();
 
@@ -480,7 +480,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
             }
             if (mirrorOnGround[i])
             {
-                gameObject.layer = 22; //layer used for animation and mirrored on ground
+                gameObject.layer = (int)Enums.Layers.LOD_0_MirrorOnGround; //layer used for animation and mirrored on ground
             }
             go[i] = gameObject;
         }
@@ -895,8 +895,8 @@ public class PresenterSymbolObject : APresenterSymbolObject
             foreach(KeyValuePair<Mesh[], Material> kv in this.meshMatDic)
             {
                 // mirrorValues selects the normal or the mirrored mesh, so it must be 0 or 1. The
-                // meshes are drawn on layer 16 for this camera only, and only in this frame.
-                Graphics.DrawMesh(kv.Key[this.mirrorValues[i]], transforms[i] * Matrix4x4.Scale(scaleVecs[i]), kv.Value, 16, this.cam);
+                // meshes are drawn on the LOD_0 layer for this camera only, and only in this frame.
+                Graphics.DrawMesh(kv.Key[this.mirrorValues[i]], transforms[i] * Matrix4x4.Scale(scaleVecs[i]), kv.Value, (int)Enums.Layers.LOD_0, this.cam);
             }
             
         }
