@@ -663,9 +663,9 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
             if (mesh.name.Contains("_uvwNONE"))
             {
-                // 128 marks meshes whose uv must stay as it is. Only uv2 is rewritten, see the
+                // LOGO_ONLY marks meshes whose uv must stay as it is. Only uv2 is rewritten, see the
                 // check at the end of the method.
-                uvType |= 128;
+                uvType |= (int)Enums.UvType.LOGO_ONLY;
             }
 
             if (mesh.name.Contains(uvt.ToString()))
@@ -837,8 +837,8 @@ public class PresenterSymbolObject : APresenterSymbolObject
             manipUV2[i] = tmpUv + uvOffset[axis];
         }
 
-        // Meshes marked 128, with or without other tags, keep their original uv.
-        if ((logoUVType & 128) == 0)
+        // Meshes marked LOGO_ONLY, with or without other tags, keep their original uv.
+        if ((logoUVType & (int)Enums.UvType.LOGO_ONLY) == 0)
         {
             mesh.uv = manipUVs;
         }
