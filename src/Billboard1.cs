@@ -54,7 +54,7 @@ public class Billboard1 : APresenterSymbolScript
             vertices[i] = matrix.MultiplyVector(Vector3.Scale(sizeInvScale, vertices[i]));// best positioning is wanted --> including orientation
             // Positions are shifted by 0.5 so values in -0.5..0.5 land in the 0..1 colour range;
             // alpha is forced to 1.
-            colors[i] = (Color)(Vector4)(vertices[i] + center);// worldposition in size
+            colors[i] = (Vector4)(vertices[i] + center);// worldposition in size
             colors[i].a = 1;
 
             vertices[i] = new Vector3(vertices[i].x, vertices[i].z, vertices[i].y);

@@ -54,7 +54,7 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 				// does the sizing.
 				transforms[i] = Matrix4x4.TRS(getPositionFromData(i),
 			                              Quaternion.identity,
-			                              (Vector3) material_bb.GetVector("_Scale"));
+			                              material_bb.GetVector("_Scale"));
 			}
 			return;
 		} else {
@@ -213,9 +213,9 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 			material_bb.SetVector("_Distance", FPSWalker.camPosition - transform.position);
 		} else {
 			for (int i=0; i<MeshList.Count; i++) {
-				PresSymbolCombineUtility.rotateCombinesInMesh(MeshList[i][0] as Mesh, 
+				PresSymbolCombineUtility.rotateCombinesInMesh(MeshList[i][0], 
 				                                              transforms, 
-				                                              MeshList[i][1] as Mesh,
+				                                              MeshList[i][1],
 				                                              Matrix4x4.TRS(Vector3.zero, 
 				                                              			Quaternion.Euler(0, 0, FPSWalker.mainCam.transform.eulerAngles.y+180), 
 				                                              			Vector3.one));

@@ -38,9 +38,8 @@ public class PresenterSymbol : MonoBehaviour
     {
         Dictionary<Material, Dictionary<string, CombineInstance>> combDic = new Dictionary<Material, Dictionary<string, CombineInstance>>();
         CombineInstance combInst = new CombineInstance();
-        foreach (Component memo in GetComponentsInChildren(typeof(MeshFilter)))
+        foreach (MeshFilter mf in GetComponentsInChildren(typeof(MeshFilter)))
         {
-            MeshFilter mf = (MeshFilter)memo;
             if (mf != null && mf.sharedMesh != null)
             {
                 for (int subIndex = 0; subIndex < mf.sharedMesh.subMeshCount; subIndex++)
@@ -57,9 +56,9 @@ public class PresenterSymbol : MonoBehaviour
                 }
             }
         }
-        foreach (KeyValuePair<Material, Dictionary<string, CombineInstance>> memo in combDic)
+        foreach (KeyValuePair<Material, Dictionary<string, CombineInstance>> entry in combDic)
         {
-            int count = memo.Value.Count;
+            int count = entry.Value.Count;
         }
     }
 
@@ -69,9 +68,8 @@ public class PresenterSymbol : MonoBehaviour
         bool isAnimated = false;
         List<Mesh> _collisionMeshes = new List<Mesh>();
 
-        foreach (Component memo in GetComponentsInChildren(typeof(MeshFilter)))
+        foreach (MeshFilter mf in GetComponentsInChildren(typeof(MeshFilter)))
             {
-                MeshFilter mf = (MeshFilter)memo;
                 if (mf != null && mf.sharedMesh != null)
                 {
                     // Meshes with "_LOD" in their name only serve as impostors and are kept out of
@@ -289,9 +287,8 @@ public class PresenterSymbol : MonoBehaviour
         // Cameras, their render textures and the screenChanged handler are removed before the
         // meshes are destroyed.
         if (LoDCams != null) destroyLoD();
-        foreach (Component memo in GetComponentsInChildren(typeof(MeshFilter)))
+        foreach (MeshFilter mf in GetComponentsInChildren(typeof(MeshFilter)))
         {
-            MeshFilter mf = (MeshFilter)memo;
             DestroyImmediate(mf.sharedMesh, true);
             DestroyImmediate(mf.mesh, true);
         }
@@ -441,9 +438,8 @@ public class PresenterSymbol : MonoBehaviour
             GameObject co = UnityEngine.Object.Instantiate(Resources.Load(name, typeof(GameObject))) as GameObject;
             co.transform.parent = transform;
             co.transform.localEulerAngles = new Vector3(0, 0, 0);
-            foreach (Component memo in co.GetComponentsInChildren(typeof(Renderer)))
+            foreach (Renderer ren in co.GetComponentsInChildren(typeof(Renderer)))
             {
-                Renderer ren = (Renderer)memo;
                 MeshFilter mf = ren.gameObject.GetComponent<MeshFilter>();
                 Mesh m = mf.mesh;
                 Vector3[] v = m.vertices;
@@ -566,7 +562,7 @@ public class PresenterSymbol : MonoBehaviour
 
         GameObject camGo = new GameObject("SCam_" + name);
         cam = camGo.AddComponent<Camera>();
-        cam.orthographicSize = (float)(sizes.y / 2);
+        cam.orthographicSize = sizes.y / 2;
         cam.nearClipPlane = 0.1f;
         // The camera sits offset past the bounds face, so the far plane must reach across the
         // whole depth plus that same offset to see the back side.

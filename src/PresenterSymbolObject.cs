@@ -73,12 +73,10 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
         if (data == null)
         {
-            MeshFilter mf;
             PresenterObject_Geometry po;
 
-            foreach (MeshFilter mf_loop in this.GetComponentsInChildren(typeof(MeshFilter)))
+            foreach (MeshFilter mf in this.GetComponentsInChildren(typeof(MeshFilter)))
             {
-                mf = (MeshFilter)mf_loop;
                 po = mf.GetComponent<PresenterObject_Geometry>();
 
                 if (po != null)
@@ -211,8 +209,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
             if (this.usedLOD != 2)
             {
                 //combine meshes
-                int tempMaxCount = sc.isSingle ? sc.refMesh.vertexCount + 1 : this.maxVertexCount;
-                sc.maxVertexCount = tempMaxCount;
+                sc.maxVertexCount = sc.isSingle ? sc.refMesh.vertexCount + 1 : this.maxVertexCount;
                 combGOArray = createGO(sc.manipulatedMeshes, null, transforms, raycheckOffset, null, sc.maxVertexCount);
 
                 PresenterObject_Geometry[] combinedGOs = new PresenterObject_Geometry[combGOArray.Length];
@@ -225,7 +222,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
                     {
                         Animation compAnimation = combGOArray[j].AddComponent<Animation>();
                         compAnimation.playAutomatically = false;
-                        AnimationClip clipFromSc = sc.anim.clip as AnimationClip;
+                        AnimationClip clipFromSc = sc.anim.clip;
 
                         compAnimation.AddClip(clipFromSc, clipFromSc.name);
                         compAnimation.clip = clipFromSc;
@@ -685,7 +682,6 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
         Vector2[] uvs = mesh.uv;
         Vector2[] uv2 = mesh.uv2;
-        int uvsLength = mesh.uv2.Length;
         int length = uvs.Length;
 
         //x length logo's
