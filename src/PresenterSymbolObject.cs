@@ -318,7 +318,7 @@ public class PresenterSymbolObject : APresenterSymbolObject
         ps.setScaleAndCollider();
 
         int i;
-        PresenterObject_Geometry poLOD;
+        PresenterObject_Geometry rayGeom;
 
         if (this.usedLOD > 0)
         {
@@ -346,11 +346,11 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
                 for (i = 0; i < rayGOs.Length; i++)
                 {
-                    poLOD = rayGOs[i].AddComponent<PresenterObject_Geometry>();       
-                    poLOD.refMesh = me;
-                    poLOD.symbolObject = this;
-                    poLOD.instanceCount = i;
-                    poLOD.isRayCollision = true;
+                    rayGeom = rayGOs[i].AddComponent<PresenterObject_Geometry>();       
+                    rayGeom.refMesh = me;
+                    rayGeom.symbolObject = this;
+                    rayGeom.instanceCount = i;
+                    rayGeom.isRayCollision = true;
                     rayGOs[i].layer = (int)Enums.Layers.RaycheckForZ;    //rayCheck Layer
                     rayGOs[i].renderer.enabled = false;
                     // Ray meshes are invisible triggers on the ray-check layer. setTransforms of
@@ -488,13 +488,13 @@ public class PresenterSymbolObject : APresenterSymbolObject
     //combines meshes on maxvertices limit and sort meshes by height position for collider calc's, animators and LoD models: GOs belowZero or above
     private Mesh[] combineMeshes(Mesh[] meshes, Matrix4x4[] transforms, Matrix4x4 offset, int[] mirror, int maxVerCount, out bool[] mirrorOnGround)
     {
-        ArrayList ALCombineInstanceArray = new ArrayList();
+        ArrayList ALGroundFlags = new ArrayList();
         ArrayList ALresults = new ArrayList();
         
         bool isGroundObject = false; //compare height with transform Gound Mirror -> if near move to layer 22 (handling)
         
         int vertexCount = 0;
-        int cominbedMeshCount = 1;
+        int combinedMeshCount = 1;
         ArrayList ALCombine = new ArrayList();
 
         // A mirrored copy of the first mesh, made once per call and used by every copy with a
@@ -543,11 +543,11 @@ public class PresenterSymbolObject : APresenterSymbolObject
             if (vertexCount > maxVerCount)  //if more then maxVerCount create new mesh (occurs on multilayer animations -> one animation to animate all sub meshes should only be on one mesh)
             {
                 ALresults.Add(ALCombine.ToArray(typeof(CombineInstance)));
-                ALCombineInstanceArray.Add(isGroundObject);
+                ALGroundFlags.Add(isGroundObject);
                 isGroundObject = false; //reset
                 ALCombine.Clear();
                 vertexCount = meshes[meshIndex].vertexCount; //new meshes count on top
-                cominbedMeshCount++;
+                combinedMeshCount++;
             }
 
             // A batch is marked as a ground object if any of its copies has Y below 0.01.
@@ -557,19 +557,19 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
         ALresults.Add(ALCombine.ToArray(typeof(CombineInstance)));
 
-        ALCombineInstanceArray.Add(isGroundObject);
+        ALGroundFlags.Add(isGroundObject);
 
         Mesh[] combinedMeshes = new Mesh[ALresults.Count];
-        mirrorOnGround = (bool[])ALCombineInstanceArray.ToArray(typeof(bool));
+        mirrorOnGround = (bool[])ALGroundFlags.ToArray(typeof(bool));
 
-        cominbedMeshCount = 0;
+        combinedMeshCount = 0;
 
-        foreach (CombineInstance[] i in ALresults)
+        foreach (CombineInstance[] batch in ALresults)
         {
             // Combined with 16 bit indices, so each batch must stay below 65536 vertices.
-            combinedMeshes[cominbedMeshCount] = PresSymbolCombineUtility.Combine(i, false); //false(true): use big (32bit) indexinggggg!!!
-            combinedMeshes[cominbedMeshCount].name = meshes[0].name + "_" + cominbedMeshCount;
-            cominbedMeshCount++;
+            combinedMeshes[combinedMeshCount] = PresSymbolCombineUtility.Combine(batch, false); //false(true): use big (32bit) indexinggggg!!!
+            combinedMeshes[combinedMeshCount].name = meshes[0].name + "_" + combinedMeshCount;
+            combinedMeshCount++;
         }
 
         DestroyImmediate(scaledMesh, true);
@@ -580,18 +580,18 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
     private Mesh getScaledMesh(Mesh mesh, bool instantiate, Vector3 scale)
     {
-        Mesh tempMesh;
+        Mesh scaledMesh;
 
         if (instantiate)
         {
-            tempMesh = Instantiate(mesh) as Mesh;
+            scaledMesh = Instantiate(mesh) as Mesh;
         }
         else
         {
-            tempMesh = mesh;
+            scaledMesh = mesh;
         }
 
-        Vector3[] vertices = tempMesh.vertices;
+        Vector3[] vertices = scaledMesh.vertices;
 
         bool isShdLogo = false;
 
@@ -620,19 +620,19 @@ public class PresenterSymbolObject : APresenterSymbolObject
             }
         }
 
-        tempMesh.vertices = vertices;
+        scaledMesh.vertices = vertices;
 
         // Only the winding is flipped. Normals are rebuilt just below, so mirrored meshes keep
         // their faces pointing outward.
         if (getMirrorValue(scale) > 0)  //just flip faces
         {
-            this.invertMesh(tempMesh);
+            this.invertMesh(scaledMesh);
         }
 
-        tempMesh.RecalculateNormals();
-        tempMesh.RecalculateBounds();
+        scaledMesh.RecalculateNormals();
+        scaledMesh.RecalculateBounds();
 
-        return tempMesh;
+        return scaledMesh;
     }
 
     private void invertMesh(Mesh m)    //just works for alt triangle meshes and if m has normals
@@ -713,48 +713,48 @@ public class PresenterSymbolObject : APresenterSymbolObject
 
         for (int i = 0; i < uvs.Length; i++)
         {
-            Vector3 tempPos = Vector3.Scale(normals[i], scale);
+            Vector3 scaledNormal = Vector3.Scale(normals[i], scale);
 
-            Vector3 changedNormals = new Vector3(tempPos.y, tempPos.z, tempPos.x);
-            tempPos = new Vector3(Mathf.Abs(changedNormals.x), Mathf.Abs(changedNormals.y), Mathf.Abs(changedNormals.z)).normalized;
+            Vector3 changedNormals = new Vector3(scaledNormal.y, scaledNormal.z, scaledNormal.x);
+            scaledNormal = new Vector3(Mathf.Abs(changedNormals.x), Mathf.Abs(changedNormals.y), Mathf.Abs(changedNormals.z)).normalized;
         
-            maxAbs = Mathf.Max(tempPos.y , Mathf.Max(tempPos.x, tempPos.z)); //get nx or ny which is bigger. x -> ny, y -> nz; z-> nx
+            maxAbs = Mathf.Max(scaledNormal.y , Mathf.Max(scaledNormal.x, scaledNormal.z)); //get nx or ny which is bigger. x -> ny, y -> nz; z-> nx
 
             // Picks the main axis of the scaled normal. When two are equal, x wins over y, and y
             // wins over z.
-            int a = (maxAbs == tempPos.x) ? 0 : (maxAbs == tempPos.y) ? 1 : 2;
+            int mainAxis = (maxAbs == scaledNormal.x) ? 0 : (maxAbs == scaledNormal.y) ? 1 : 2;
 
             if ((logoUVType & (int)Enums.UvType.FakeY) > 0)  //fake UV X to Y
             {
 
-                a = 1;
+                mainAxis = 1;
             }
 
             if ((logoUVType & (int)Enums.UvType.FakeZ) > 0)  //fake UV X to Z
             {
 
                 // FakeZ is tested after FakeY, so it wins when both are set.
-                a = 0;
+                mainAxis = 0;
             }
 
             Vector2 uvOrigin = uvs[i];
       
-            Vector2 vec2 = Vector2.zero;
+            Vector2 uvScale = Vector2.zero;
 
-            if (a == 0)     //left handed!!
+            if (mainAxis == 0)     //left handed!!
             {
-                vec2.x = realYScale; //invert when axis are not equal else will go crazy
-                vec2.y = realXScale;
+                uvScale.x = realYScale; //invert when axis are not equal else will go crazy
+                uvScale.y = realXScale;
             }
-            else if (a == 1)
+            else if (mainAxis == 1)
             {
-                vec2.x = realYScale;
-                vec2.y = realZScale;
+                uvScale.x = realYScale;
+                uvScale.y = realZScale;
             }
             else
             {
-                vec2.x = realZScale;
-                vec2.y = realXScale;
+                uvScale.x = realZScale;
+                uvScale.y = realXScale;
             }
 
 
@@ -762,17 +762,17 @@ public class PresenterSymbolObject : APresenterSymbolObject
             {
                 double uElement;
     
-                if (a != 1)
+                if (mainAxis != 1)
                 {
                     // Ramanujan's approximation of an ellipse perimeter with semi-axes realZScale
                     // and realYScale. Half of it is used as the U length. For 1 and 1 this gives
                     // PI*2, so U is about 3.14.
                     uElement = Mathf.PI * (realZScale + realYScale) * (1 + ((3 * (Mathf.Pow((realZScale - realYScale) / (realZScale + realYScale), 2))) / (10 + Mathf.Sqrt(4 - (3 * (Mathf.Pow((realZScale - realYScale) / (realZScale + realYScale), 2)))))));
-                    vec2 = new Vector2((float)uElement * 0.5f, realXScale);
+                    uvScale = new Vector2((float)uElement * 0.5f, realXScale);
                 }
                 else
                 {
-                    vec2 = new Vector2(realZScale, realYScale); //3D UV are already placed top or front with uiv         
+                    uvScale = new Vector2(realZScale, realYScale); //3D UV are already placed top or front with uiv         
                 }
             }
             else
@@ -783,16 +783,16 @@ public class PresenterSymbolObject : APresenterSymbolObject
                 }
             }
 
-            Vector2 tmpUv = Vector2.Scale(uvOrigin, vec2);
+            Vector2 scaledUv = Vector2.Scale(uvOrigin, uvScale);
 
             // Scaled UVs are centred. A scale of 0.5 adds 0.25, so 0..1 becomes 0.25..0.75.
-            tmpUv += ((new Vector2(1, 1) - vec2) / 2);   //if small then center 
+            scaledUv += ((new Vector2(1, 1) - uvScale) / 2);   //if small then center 
 
             if ((logoUVType & (int)Enums.UvType.UseSlopeYForScale) > 0)
             {
-                vec2.y = 1f;
-                uvOrigin = Vector2.Scale(uvOrigin, vec2);
-                uvOrigin += ((new Vector2(1, 1) - vec2) / 2);   //if small then center 
+                uvScale.y = 1f;
+                uvOrigin = Vector2.Scale(uvOrigin, uvScale);
+                uvOrigin += ((new Vector2(1, 1) - uvScale) / 2);   //if small then center 
             }
 
             
@@ -803,34 +803,34 @@ public class PresenterSymbolObject : APresenterSymbolObject
             }
             else   //realistic uv to sides 3D exactness
             {
-                manipUVs[i] = tmpUv;    
+                manipUVs[i] = scaledUv;    
             }
 
        
             //uv
-            if (mirror && a == 2)
+            if (mirror && mainAxis == 2)
             {
                 changedNormals *= -1;
             }
 
             // Gives each axis and normal sign its own slot 0 to 5. uv2 then gets the offset for
             // that slot, so each face direction lands in its own region.
-            int axis = (changedNormals[a] < 0) ? (a * 2) : (a * 2) + 1;
+            int uvSlot = (changedNormals[mainAxis] < 0) ? (mainAxis * 2) : (mainAxis * 2) + 1;
 
             if ((logoUVType & (int)Enums.UvType.CalculateY) > 0)    //us big texture top side at fix position(0)
             {
-                if (a == 1)
+                if (mainAxis == 1)
                 {
-                    axis = 1;
+                    uvSlot = 1;
                 }
                 else
                 {
-                    axis = 0;
+                    uvSlot = 0;
                 }
                
             }
 
-            manipUV2[i] = tmpUv + uvOffset[axis];
+            manipUV2[i] = scaledUv + uvOffset[uvSlot];
         }
 
         // Meshes marked LOGO_ONLY, with or without other tags, keep their original uv.
