@@ -23,7 +23,7 @@ public class PresenterObject_Geometry : APresenterObject,IDropable {
 	public Mesh refMesh;
 	public int maxVertexCount = 65000;
 	public delegate void holdAnimForEdit_del(bool b);
-	private holdAnimForEdit_del cn = null;
+	private holdAnimForEdit_del holdAnimHandlers = null;
 	
 	
 	
@@ -82,23 +82,23 @@ public class PresenterObject_Geometry : APresenterObject,IDropable {
 			filepath= ApplicationStatus.DataPath+"animColorData/default.cAnim";
 		}
 		if (File.Exists(filepath)) {
-			using (StreamReader srA = new StreamReader(filepath)) {
+			using (StreamReader reader = new StreamReader(filepath)) {
 				animColorDic = new Dictionary<string, float[]>();
 				string s;
-				while (!srA.EndOfStream) {
-					s = srA.ReadLine();
+				while (!reader.EndOfStream) {
+					s = reader.ReadLine();
 					
 					string[] data=s.Split(';');
 					// Field 0 of each line is the animation name and every later field is a float.
 					// A line without a separator gives an empty array, and a field that is not a
 					// number makes float.Parse throw and ends the read.
-					float[] ff=new float[data.Length-1];
-					for(int k=0; k <ff.Length; k++){
-						ff[k]=float.Parse(data[k+1]);
+					float[] animColors=new float[data.Length-1];
+					for(int k=0; k <animColors.Length; k++){
+						animColors[k]=float.Parse(data[k+1]);
 					}
 					// If a name appears twice in the file, the first line wins and later ones are
 					// ignored.
-					if(!animColorDic.ContainsKey(data[0]))animColorDic.Add(data[0], ff);
+					if(!animColorDic.ContainsKey(data[0]))animColorDic.Add(data[0], animColors);
 				}
 			}
 		}
@@ -106,18 +106,18 @@ public class PresenterObject_Geometry : APresenterObject,IDropable {
 		
 	}
 	
-	public void setAnimColors(float[] ff){
-		P_Material.animColors=ff;
+	public void setAnimColors(float[] animColors){
+		P_Material.animColors=animColors;
 		P_Material.isChanged=true;
 		setAClip();
 		// The base colour takes the last four floats, the final key colour. The array must hold at
 		// least one full RGBA set after the duration, or these indexes fall out of range.
-		P_Material.Base_Material.color=new Color(ff[ff.Length-4],ff[ff.Length-3],ff[ff.Length-2],ff[ff.Length-1]);
+		P_Material.Base_Material.color=new Color(animColors[animColors.Length-4],animColors[animColors.Length-3],animColors[animColors.Length-2],animColors[animColors.Length-1]);
 	}
 	
 	// ********************************* S E T  A N I M C L I P  ***************************					
 	private void setAClip(){
-		float[] ff=P_Material.animColors;
+		float[] animColors=P_Material.animColors;
 		AnimationCurve[] ac=new AnimationCurve[4];
 		for(int h=0; h<ac.Length;h++){
 			ac[h]=new AnimationCurve();
@@ -125,13 +125,13 @@ public class PresenterObject_Geometry : APresenterObject,IDropable {
 			// Each key set is a run of four floats after the duration at index 0, so there are
 			// (Length-1)/4 keys, placed at i*duration. With the six-colour default that is 24/4 =
 			// 6 keys at 0,4,8,...,20.
-			for(; i<(ff.Length-1)/4;i++){
-				ac[h].AddKey(i*ff[0], ff[h+i*4 +1]);
+			for(; i<(animColors.Length-1)/4;i++){
+				ac[h].AddKey(i*animColors[0], animColors[h+i*4 +1]);
 			}
 			// An extra key repeats the first colour one step after the last one, so a looping clip
 			// wraps back to its start colour without a jump. For the default this key sits at time
 			// 24.
-			ac[h].AddKey(i*ff[0], ff[h+1]);
+			ac[h].AddKey(i*animColors[0], animColors[h+1]);
 		}
 		
 		aClip.SetCurve("", typeof(Material), "_Color.r", ac[0]);
@@ -175,10 +175,10 @@ public class PresenterObject_Geometry : APresenterObject,IDropable {
 	// ********************************* E V E N T S  ***************************					
 	public event holdAnimForEdit_del holdAnimForEdit_event {
 		add {
-			cn+=value;
+			holdAnimHandlers+=value;
 		}
 		remove {
-			cn-=value;
+			holdAnimHandlers-=value;
 		}
 	}
 	
@@ -238,7 +238,7 @@ public class PresenterObject_Geometry : APresenterObject,IDropable {
 	
 	// ********************************* H O L D A N I M  F O R  E D I T  ***************************						
 	private void holdAnimForEdit(bool b){
-		if(cn!=null) cn(b);
+		if(holdAnimHandlers!=null) holdAnimHandlers(b);
 		StartCoroutine(c_holdAnimForEdit(b));
 	}		
 	
@@ -345,13 +345,13 @@ public class PresenterObject_Bground : PresenterObject_Geometry{
 			
 			if(doReset)P_Material.reset();
 			
-			string tn=Path.GetFileNameWithoutExtension(p_tex.fileName);
+			string texName=Path.GetFileNameWithoutExtension(p_tex.fileName);
 			// Textures whose names start with these prefixes, in any case, count as sky. The sky
 			// shows through BgrCube and this surface is hidden. Any other texture shows on the
 			// plain surface.
-			if(tn.ToLower().StartsWith("skydome_") || 
-					tn.ToLower().StartsWith("umgebung_") || 
-					tn.ToLower().StartsWith("fullsk")){
+			if(texName.ToLower().StartsWith("skydome_") || 
+					texName.ToLower().StartsWith("umgebung_") || 
+					texName.ToLower().StartsWith("fullsk")){
 				
 				P_Material.isSpecialMat=PRES_Material.specialMaterials.SKY;
 				P_Material.SetFloat("_Skydome", 1);

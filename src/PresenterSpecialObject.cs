@@ -31,22 +31,22 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 	 * 
 	 */
 	
-	public void Init(GameObject _go, float[][] data) {
+	public void Init(GameObject go, float[][] data) {
 
 		floatArray = data;
 
-		if(_go.name.StartsWith("SP_BB")) {
+		if(go.name.StartsWith("SP_BB")) {
 			// load parts of billboard
 			isBillboard    = true;
 			
 			//billboard 
-			billboardMesh = setVertColor(_go.transform.GetChild(0).gameObject);	
+			billboardMesh = setVertColor(go.transform.GetChild(0).gameObject);	
 			
 			createCombinedMeshes(billboardMesh);
 			
 			// The delay keeps the source object alive until its mesh and material have been taken
 			// over.
-			Destroy(_go, 0.1f);
+			Destroy(go, 0.1f);
 	
 			transforms = new Matrix4x4[data.Length];
 			for (int i=0; i<data.Length; i++) {
@@ -58,7 +58,7 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 			}
 			return;
 		} else {
-			base.Init(_go, data);
+			base.Init(go, data);
 		}
 		
 
@@ -154,29 +154,29 @@ public class PresenterSpecialObject : PresenterSymbolObject {
 										(int) (trans.y * 10), 
 										(int) (trans.z * 10), 
 										m.vertices.Length};
-			int tries = iArray[count].Length;
-			System.Array.Resize(ref iArray[count], tries + m.triangles.Length);
-			for (int i2 = 0, i3 = tries; i3 < iArray[count].Length; i2++, i3++) {
+			int headerLength = iArray[count].Length;
+			System.Array.Resize(ref iArray[count], headerLength + m.triangles.Length);
+			for (int i2 = 0, i3 = headerLength; i3 < iArray[count].Length; i2++, i3++) {
 				iArray[count][i3] = m.triangles[i2];
 			}
 			count++;
 		}
 		
-		GameObject          tempMeshPart = new GameObject();
-		tempMeshPart.name              = "_combined";
-		tempMeshPart.transform.parent  = gameObject.transform;
-		tempMeshPart.transform.localPosition = Vector3.zero;
-		tempMeshPart.transform.localEulerAngles = Vector3.zero;
-		tempMeshPart.transform.localScale    = Vector3.one;
+		GameObject          combinedPart = new GameObject();
+		combinedPart.name              = "_combined";
+		combinedPart.transform.parent  = gameObject.transform;
+		combinedPart.transform.localPosition = Vector3.zero;
+		combinedPart.transform.localEulerAngles = Vector3.zero;
+		combinedPart.transform.localScale    = Vector3.one;
 		
-		MeshFilter          filter     = tempMeshPart.AddComponent<MeshFilter>();
+		MeshFilter          filter     = combinedPart.AddComponent<MeshFilter>();
 		combinedBbMesh 		   = PresSymbolCombineUtility.Combine(combine, false);
 		filter.sharedMesh  = combinedBbMesh;
 		
-		MeshRenderer        renderer   = tempMeshPart.AddComponent<MeshRenderer>();
+		MeshRenderer        renderer   = combinedPart.AddComponent<MeshRenderer>();
 		renderer.sharedMaterial = material_bb;
 		
-		localMeshList.Add(tempMeshPart);
+		localMeshList.Add(combinedPart);
 		
 	}
 	

@@ -479,11 +479,11 @@ public class PresenterSymbol : MonoBehaviour
             else if (name.StartsWith("S_")) LoDgo = "lod_stuhl";
 
             GameObject co = UnityEngine.Object.Instantiate(Resources.Load(LoDgo, typeof(GameObject))) as GameObject;
-            Component[] rens = co.GetComponentsInChildren(typeof(MeshFilter));
-            lodMeshes = new Dictionary<Mesh, Material>(rens.Length);
-            for (int i = 0; i < rens.Length; i++)
+            Component[] filters = co.GetComponentsInChildren(typeof(MeshFilter));
+            lodMeshes = new Dictionary<Mesh, Material>(filters.Length);
+            for (int i = 0; i < filters.Length; i++)
             {
-                MeshFilter mf = (MeshFilter)rens[i];
+                MeshFilter mf = (MeshFilter)filters[i];
                 Vector3[] v = mf.mesh.vertices;
                 Vector2[] u = mf.mesh.uv;
                 for (int j = 0; j < v.Length; j++)
