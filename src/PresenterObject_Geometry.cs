@@ -462,14 +462,14 @@ public class PresenterSceneObject : APresenterSymbolObject {
 		base.updateMeshes(data);
 		// Null data hides every copy. The ground is shown again only when an SC_FAH_GEL copy is
 		// present.
-		bool b=data!=null;
+		bool visible=data!=null;
 		for(int i=0; i<sceneGo.Length;i++){
 			if(sceneGo[i].name.StartsWith("SC_FAH_GEL")){
 				GameObject ground=GameObject.Find("Ground");
-				ground.renderer.enabled=!b;
+				ground.renderer.enabled=!visible;
 			}
-			sceneGo[i].SetActiveRecursively(b);
-			if(b)setTransform(i);
+			sceneGo[i].SetActiveRecursively(visible);
+			if(visible)setTransform(i);
 			
 		}
 	}

@@ -434,8 +434,8 @@ public class PresenterSymbol : MonoBehaviour
         {
             rayMeshes = new Dictionary<Mesh, Material>();
             bool big = po.isBiggerThan(bounds.size, Vector3.one * 1.5f);
-            string name = big ? "coll_cubus_dblSide" : "coll_cubus_oneSide";
-            GameObject co = UnityEngine.Object.Instantiate(Resources.Load(name, typeof(GameObject))) as GameObject;
+            string cubeName = big ? "coll_cubus_dblSide" : "coll_cubus_oneSide";
+            GameObject co = UnityEngine.Object.Instantiate(Resources.Load(cubeName, typeof(GameObject))) as GameObject;
             co.transform.parent = transform;
             co.transform.localEulerAngles = new Vector3(0, 0, 0);
             foreach (Renderer ren in co.GetComponentsInChildren(typeof(Renderer)))
