@@ -38,9 +38,8 @@ public class PresenterSymbol : MonoBehaviour
     {
         Dictionary<Material, Dictionary<string, CombineInstance>> combDic = new Dictionary<Material, Dictionary<string, CombineInstance>>();
         CombineInstance combInst = new CombineInstance();
-        foreach (Component memo in GetComponentsInChildren(typeof(MeshFilter)))
+        foreach (MeshFilter mf in GetComponentsInChildren(typeof(MeshFilter)))
         {
-            MeshFilter mf = (MeshFilter)memo;
             if (mf != null && mf.sharedMesh != null)
             {
                 for (int subIndex = 0; subIndex < mf.sharedMesh.subMeshCount; subIndex++)
@@ -57,9 +56,9 @@ public class PresenterSymbol : MonoBehaviour
                 }
             }
         }
-        foreach (KeyValuePair<Material, Dictionary<string, CombineInstance>> memo in combDic)
+        foreach (KeyValuePair<Material, Dictionary<string, CombineInstance>> entry in combDic)
         {
-            int count = memo.Value.Count;
+            int count = entry.Value.Count;
         }
     }
 
@@ -69,9 +68,8 @@ public class PresenterSymbol : MonoBehaviour
         bool isAnimated = false;
         List<Mesh> _collisionMeshes = new List<Mesh>();
 
-        foreach (Component memo in GetComponentsInChildren(typeof(MeshFilter)))
+        foreach (MeshFilter mf in GetComponentsInChildren(typeof(MeshFilter)))
             {
-                MeshFilter mf = (MeshFilter)memo;
                 if (mf != null && mf.sharedMesh != null)
                 {
                     // Meshes with "_LOD" in their name only serve as impostors and are kept out of
@@ -289,9 +287,8 @@ public class PresenterSymbol : MonoBehaviour
         // Cameras, their render textures and the screenChanged handler are removed before the
         // meshes are destroyed.
         if (LoDCams != null) destroyLoD();
-        foreach (Component memo in GetComponentsInChildren(typeof(MeshFilter)))
+        foreach (MeshFilter mf in GetComponentsInChildren(typeof(MeshFilter)))
         {
-            MeshFilter mf = (MeshFilter)memo;
             DestroyImmediate(mf.sharedMesh, true);
             DestroyImmediate(mf.mesh, true);
         }
@@ -437,13 +434,12 @@ public class PresenterSymbol : MonoBehaviour
         {
             rayMeshes = new Dictionary<Mesh, Material>();
             bool big = po.isBiggerThan(bounds.size, Vector3.one * 1.5f);
-            string name = big ? "coll_cubus_dblSide" : "coll_cubus_oneSide";
-            GameObject co = UnityEngine.Object.Instantiate(Resources.Load(name, typeof(GameObject))) as GameObject;
+            string cubeName = big ? "coll_cubus_dblSide" : "coll_cubus_oneSide";
+            GameObject co = UnityEngine.Object.Instantiate(Resources.Load(cubeName, typeof(GameObject))) as GameObject;
             co.transform.parent = transform;
             co.transform.localEulerAngles = new Vector3(0, 0, 0);
-            foreach (Component memo in co.GetComponentsInChildren(typeof(Renderer)))
+            foreach (Renderer ren in co.GetComponentsInChildren(typeof(Renderer)))
             {
-                Renderer ren = (Renderer)memo;
                 MeshFilter mf = ren.gameObject.GetComponent<MeshFilter>();
                 Mesh m = mf.mesh;
                 Vector3[] v = m.vertices;
@@ -483,11 +479,11 @@ public class PresenterSymbol : MonoBehaviour
             else if (name.StartsWith("S_")) LoDgo = "lod_stuhl";
 
             GameObject co = UnityEngine.Object.Instantiate(Resources.Load(LoDgo, typeof(GameObject))) as GameObject;
-            Component[] rens = co.GetComponentsInChildren(typeof(MeshFilter));
-            lodMeshes = new Dictionary<Mesh, Material>(rens.Length);
-            for (int i = 0; i < rens.Length; i++)
+            Component[] filters = co.GetComponentsInChildren(typeof(MeshFilter));
+            lodMeshes = new Dictionary<Mesh, Material>(filters.Length);
+            for (int i = 0; i < filters.Length; i++)
             {
-                MeshFilter mf = (MeshFilter)rens[i];
+                MeshFilter mf = (MeshFilter)filters[i];
                 Vector3[] v = mf.mesh.vertices;
                 Vector2[] u = mf.mesh.uv;
                 for (int j = 0; j < v.Length; j++)
@@ -500,7 +496,7 @@ public class PresenterSymbol : MonoBehaviour
                         // surface on layer 8.
                         Ray ray = new Ray(bounds.center + Vector3.forward * 2f + SymbolCollectionTransform.position, Vector3.back);
                         RaycastHit ri;
-                        if (Physics.Raycast(ray, out ri, 4f, 256))
+                        if (Physics.Raycast(ray, out ri, 4f, 1 << (int)Enums.Layers.Preview_True))
                         {
                             if (v[j].z > bounds.min.z && v[j].z < bounds.max.z)
                             {
@@ -566,7 +562,7 @@ public class PresenterSymbol : MonoBehaviour
 
         GameObject camGo = new GameObject("SCam_" + name);
         cam = camGo.AddComponent<Camera>();
-        cam.orthographicSize = (float)(sizes.y / 2);
+        cam.orthographicSize = sizes.y / 2;
         cam.nearClipPlane = 0.1f;
         // The camera sits offset past the bounds face, so the far plane must reach across the
         // whole depth plus that same offset to see the back side.
@@ -574,9 +570,9 @@ public class PresenterSymbol : MonoBehaviour
         cam.farClipPlane = sizes.z + offset;
         cam.enabled = false;
         cam.orthographic = true;
-        // Layer mask 256 is layer 8, the same mask used by the raycast in getLoDMeshes. Only
+        // The Preview_True layer alone, the same mask used by the raycast in getLoDMeshes. Only
         // geometry on that layer is captured.
-        cam.cullingMask = 256;
+        cam.cullingMask = 1 << (int)Enums.Layers.Preview_True;
         // A zero alpha background leaves the parts of the texture outside the symbol transparent
         // on the impostor.
         cam.backgroundColor = new Color(0.5f, 0.5f, 0.5f, 0f);
