@@ -53,11 +53,14 @@ namespace MB_DragNDrop{
         }
 
         /// <summary>
-        /// Needs Owner set; the texture being replaced is kept and put back when enabled again.
+        /// Swaps the Owner's texture; without an Owner (the edit panel's tools) it does nothing.
+        /// The texture being replaced is kept and put back when enabled again.
         /// Repeated calls with the same value do nothing.
         /// </summary>
         public void disable(bool b)
         {
+            if (owner == null)
+                return;
             if (b && !isDisabled)
             {
 				// sharedMaterial is changed, so every object using that material shows the

@@ -285,6 +285,12 @@ public class EditModeTests
 		Assert.Equal("Presenter/Clear", shd.shader.name);
 		DragTool("switchShadow", box);
 		Assert.Equal("Presenter/Shadow", shd.shader.name);
+		// looking up, the tool let go over the sky ends the drag, and a later click on the symbol changes nothing
+		Drag(new Vector3(500, 100), new Vector3(500, 400));
+		box = OnBox();
+		DragTool("switchVisibility", new Vector3(100, 300));
+		Input.MoveMouse(box.x, box.y); Sandbox.Frames(5); Click();
+		Assert.Equal(shader, m.shader.name);
 	});
 
 	[Fact]
